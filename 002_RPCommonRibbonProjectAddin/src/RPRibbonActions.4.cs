@@ -1,0 +1,139 @@
+using System;
+using System.Collections;
+using Office = Microsoft.Office.Core;
+using MSP = Microsoft.Office.Interop.MSProject;
+using System.Windows.Forms;
+
+namespace RPCommonRibbon_ProjectAddin
+{
+    public partial class RPRibbonActions
+    {
+        public static void SetInputDistrib(Microsoft.Office.Interop.MSProject.Application projApp, string strDistrib1, bool bCost)
+        {
+            Cursor.Current = Cursors.WaitCursor; 
+
+            // Nothing is done without an active project, and the wait cursor stays set.
+            if (projApp.Projects.Count == 0 || projApp.Projects.Count > 0 && projApp.ActiveProject == null)
+                return;
+
+            if (strDistrib1 == "")
+                return;
+            // "NA" clears the stored input and output strings and changes no tasks.
+            if (strDistrib1 == "NA")
+            {
+                SetInputStringBoth("OutputDuration", "");
+                SetInputStringBoth("OutputCost", "");
+                SetInputStringBoth("InputDuration", "");
+                SetInputStringBoth("InputCost", "");
+                SetInputStringBoth("Input", "");
+                return;
+            }
+            // Calculation is switched to manual while values are written and put back at the end,
+            // so the schedule is not recalculated per task. An exception before the end leaves it
+            // manual.
+            Microsoft.Office.Interop.MSProject.PjCalculation calcTemp = projApp.Calculation;
+            projApp.Calculation = Microsoft.Office.Interop.MSProject.PjCalculation.pjManual;
+            int nCount = projApp.ActiveSelection.Tasks.Count;
+            int nCol1 = 10;
+            if (bCost == true)
+                nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
+            else
+                nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribDur", "10"));
+            int nBase = Convert.ToInt32(GetInputStringBoth("Settings", "MapCostBase", "0"));
+            Microsoft.Office.Interop.MSProject.Tasks tasks = projApp.ActiveSelection.Tasks;
+            int nCountTotal1 = 0;
+            System.Collections.Hashtable tempMap = new System.Collections.Hashtable();                    
+            // The total is counted up front only to size the progress bar; tempMap is discarded
+            // afterwards.
+            GetTaskCount(tasks, ref nCountTotal1, tempMap);           
+            if (nCountTotal1 > 0)
+            {
+                m_rpProgress.SetMaximum(nCountTotal1);
+                // The progress window is shown only above 500 tasks, owned by the main Project
+                // window; the same test hides it.
+                if (nCountTotal1 > 500)
+                {
+                    IntPtr hWnd1 = FindWindow("JWinproj-WhimperMainClass", null);
+                    m_rpProgress.Show(new WindowWrapper(hWnd1));
+                    m_rpProgress.Invalidate();
+                }
+            }
+            System.Collections.Hashtable mapTask = new System.Collections.Hashtable();
+            SetInputDistribForTasks(tasks, strDistrib1, bCost, nCol1, false, nCountTotal1, nBase, mapTask);  
+            SetInputStringBoth("OutputDuration", "");
+            SetInputStringBoth("OutputCost", "");
+            SetInputStringBoth("InputDuration", "");
+            SetInputStringBoth("InputCost", "");
+            if (nCountTotal1 > 500)
+            {
+                m_rpProgress.Hide();
+            }
+            Cursor.Current = Cursors.Default;
+            projApp.Calculation = calcTemp;
+            return;
+        }
+
+        public static void GetTaskCount(Microsoft.Office.Interop.MSProject.Tasks tasks, ref int nCountTotal, System.Collections.Hashtable map)
+        {     
+            int nCount = tasks.Count;
+            Microsoft.Office.Interop.MSProject.Task tempTask;
+            int nID = 1;
+            // Tasks collections are 1-based; a null entry is skipped but still uses up an index.
+            for (int i2 = 1; i2 <= nCount; i2++)
+            {
+                tempTask = tasks[nID];
+                nID++;
+                if (tempTask != null)
+                {
+                    // The key joins UniqueID with the project, because UniqueID alone can repeat
+                    // across the projects of a consolidated view.
+                    string strKey = String.Format("{0}{1}", tempTask.UniqueID, tempTask.Project);
+                    if (!map.ContainsKey(strKey))
+                    {
+                        map[strKey] = true;
+                        Microsoft.Office.Interop.MSProject.Tasks taskOut = tempTask.OutlineChildren;                       
+                        if (taskOut.Count > 0)
+                        {                            
+                            // Children are counted before the parent, and the shared map stops a
+                            // task reached both by selection and as a child from being counted
+                            // twice.
+                            GetTaskCount(taskOut, ref nCountTotal, map);
+                        }
+                        nCountTotal++;
+                    }
+                }
+            }
+        }
+        public static void GetTaskList(Microsoft.Office.Interop.MSProject.Tasks tasks, ref string strTaskList, System.Collections.Hashtable map)
+        {
+            int nCount = tasks.Count;          
+            Microsoft.Office.Interop.MSProject.Task tempTask;
+            int nID = 1;
+            for (int i2 = 1; i2 <= nCount; i2++)
+            {
+                tempTask = tasks[nID];
+                nID++;
+                if (tempTask != null)
+                {
+                    // Unlike GetTaskCount, this keys on UniqueID alone, so tasks from different
+                    // projects with equal UniqueID are listed once.
+                    if (!map.ContainsKey(tempTask.UniqueID))
+                    {
+                        map[tempTask.UniqueID] = true;
+                        Microsoft.Office.Interop.MSProject.Tasks taskOut = tempTask.OutlineChildren;                       
+                        if (taskOut.Count > 0)
+                        {                           
+                            // Children are appended before their parent, so a summary task's ID
+                            // follows its subtasks' IDs in the list.
+                            GetTaskList(taskOut, ref strTaskList, map);
+                        }
+                        if (strTaskList != "")
+                            strTaskList = strTaskList + ",";
+                        strTaskList = strTaskList + tempTask.UniqueID.ToString();                        
+                    }
+                }
+            }
+        }      
+
+    }
+}
