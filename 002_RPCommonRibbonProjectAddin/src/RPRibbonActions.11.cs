@@ -478,8 +478,8 @@ namespace RPCommonRibbon_ProjectAddin
                 MessageBox.Show("RiskyProject is not found. Please launch RiskyProject from Windows start menu and then try to define distribution again", strTitle);
                 return;
             }
-            // The path is quoted so that paths containing spaces are passed as a single argument.
-            proc.StartInfo.FileName = string.Format("\"{0}\"", strPath);
+            // The path is given as it is: with UseShellExecute a path holding spaces needs no quotes.
+            proc.StartInfo.FileName = strPath;
             if (bCost)
                 // Cost
                 proc.StartInfo.Arguments = string.Format("\"{0}\" {1}", "NA", 1001);
@@ -567,7 +567,7 @@ namespace RPCommonRibbon_ProjectAddin
                 MessageBox.Show("RiskyProject is not found. Please launch RiskyProject from Windows start menu and then try again", strTitle);
                 return;
             }
-            proc.StartInfo.FileName = string.Format("\"{0}\"", strPath);
+            proc.StartInfo.FileName = strPath;
             // An nSens value other than 1, 2 or 3 leaves Arguments empty.
             if (nSens == 1)
                 proc.StartInfo.Arguments = string.Format("\"{0}\" {1}", "NA", 1004);
@@ -600,7 +600,7 @@ namespace RPCommonRibbon_ProjectAddin
                 MessageBox.Show("RiskyProject is not found. Please launch RiskyProject from Windows start menu and then try again", strTitle);
                 return;
             }
-            proc.StartInfo.FileName = string.Format("\"{0}\"", strPath);
+            proc.StartInfo.FileName = strPath;
             // The option number is passed straight through as the mode argument, without range
             // checking.
             proc.StartInfo.Arguments = string.Format("\"{0}\" {1}", "NA", nOption.ToString());

@@ -1,5 +1,4 @@
 using System;
-using Office = Microsoft.Office.Core;
 using Project = Microsoft.Office.Interop.MSProject;
 using System.Windows.Forms;
 using System.Linq;

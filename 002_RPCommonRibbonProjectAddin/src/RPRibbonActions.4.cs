@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Office = Microsoft.Office.Core;
 using MSP = Microsoft.Office.Interop.MSProject;
 using System.Windows.Forms;
 

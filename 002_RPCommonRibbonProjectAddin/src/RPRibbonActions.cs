@@ -4,7 +4,6 @@ using Microsoft.Office.Interop.MSProject;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using Microsoft.Office.Core;
 using Task = Microsoft.Office.Interop.MSProject.Task;
 
 namespace RPCommonRibbon_ProjectAddin
