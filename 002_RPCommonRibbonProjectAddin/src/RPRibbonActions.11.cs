@@ -315,7 +315,7 @@ namespace RPCommonRibbon_ProjectAddin
                     // zero.
                     if (dOpt == dPes)
                     {
-                        strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}^{8}",
+                        strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}^{8}^{9}",
                             oTask.UniqueID, dOpt, dML, dPes, lint, nTruncated, nDistrib, 1, 0.5, isElapsed);
                     }
                     else
