@@ -46,6 +46,8 @@ namespace Tests
         {
             foreach (Process process in m_processes)
             {
+                // The end of its input ends the desktop stand-in.
+                process.StandardInput.Close();
                 if (!process.HasExited)
                     process.Kill();
             }
@@ -93,7 +95,21 @@ namespace Tests
         // Starts a program of the test's folder under mono; the test ends it.
         protected Process Start(string strExe, string strArguments, string strLdif = null)
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(BinPath, strExe) + "\" " + strArguments)
+            return Launch("mono", "\"" + Path.Combine(BinPath, strExe) + "\" " + strArguments, strLdif);
+        }
+
+        // Starts the desktop stand-in as a user would: Mono names its own child processes after their
+        // path, so the add-in would not find a child of the test by name. Its input stays the test's.
+        protected Process StartDesktop()
+        {
+            Process shell = Launch("/bin/sh", "-c \"exec 3<&0; mono '" + Path.Combine(BinPath, "RiskyProject.exe") + "' 0<&3 &\"", null);
+            shell.StandardOutput.ReadLine();
+            return shell;
+        }
+
+        Process Launch(string strFile, string strArguments, string strLdif)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(strFile, strArguments)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

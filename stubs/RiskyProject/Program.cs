@@ -12,6 +12,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Win32;
 using RiskyProjectAV;
@@ -22,6 +23,9 @@ namespace RiskyProjectStandIn
     {
         // Indexed by edition, as RiskyProjectAV reads its argument.
         static readonly string[] m_products = { "Lite", "Pro", "Risk Register" };
+
+        [DllImport("libc", SetLastError = true)]
+        static extern int execv(string path, string[] argv);
 
         static string SettingsKey(string strProduct)
         {
@@ -45,6 +49,16 @@ namespace RiskyProjectStandIn
             if (args.Length == 0)
             {
                 string strPath = Assembly.GetExecutingAssembly().Location;
+                // Under Mono a managed program runs as "mono-sgen", while the add-in looks for a process
+                // named RiskyProject: go on in a copy of the runtime of that name, as the same process.
+                string strRuntime = Path.Combine(Path.GetDirectoryName(strPath), "RiskyProject");
+                if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("RISKYPROJECT_RUNTIME") != strRuntime)
+                {
+                    if (!File.Exists(strRuntime))
+                        File.Copy("/proc/self/exe", strRuntime);
+                    Environment.SetEnvironmentVariable("RISKYPROJECT_RUNTIME", strRuntime);
+                    execv(strRuntime, new[] { "RiskyProject", strPath, null });
+                }
                 SetValue("Pro", "Path", strPath);
                 SetValue("Lite", "Path", strPath);
                 Console.WriteLine("Path stored: " + strPath);
