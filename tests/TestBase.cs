@@ -51,6 +51,8 @@ namespace Tests
                 if (!process.HasExited)
                     process.Kill();
             }
+            foreach (Process process in Process.GetProcessesByName("RiskyProject"))
+                process.WaitForExit(10000);
             foreach (string strProduct in m_products)
             {
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Key(strProduct), true))
