@@ -107,6 +107,11 @@ namespace RiskyProjectStandIn
             SetValue(strProduct, "SavePathDomain", tools.ADOEncodeString(strDomain));
             SetValue(strProduct, "SaveADRequest", strRequest);
 
+            string strTemp = Path.GetTempPath();
+            string[] files = { "OutputGuidGroupList", "OutputGroupsMembers", "OutputGroupsManagers", "OutputGroupsUsers" };
+            foreach (string strFile in files)
+                File.Delete(strTemp + strFile);
+
             string strAV = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RiskyProjectAV.exe");
             Process.Start(new ProcessStartInfo(strAV, strEdition) { UseShellExecute = false }).WaitForExit();
 
@@ -115,12 +120,13 @@ namespace RiskyProjectStandIn
                 string strValue = GetValue(strProduct, strName);
                 Console.WriteLine(strName + ": " + (strValue == "" ? "" : tools.ADODecodeString(strValue)));
             }
-            string strTemp = Path.GetTempPath();
-            Console.WriteLine("OutputGuidGroupList:\n" + File.ReadAllText(strTemp + "OutputGuidGroupList", Encoding.Unicode));
-            if (strRequest == "1" || strRequest == "2")
+            // RiskyProjectAV writes the group list in Unicode and the hierarchy files only for requests 1 and 2.
+            foreach (string strFile in files)
             {
-                foreach (string strFile in new[] { "OutputGroupsMembers", "OutputGroupsManagers", "OutputGroupsUsers" })
-                    Console.WriteLine(strFile + ":\n" + File.ReadAllText(strTemp + strFile));
+                if (!File.Exists(strTemp + strFile))
+                    Console.WriteLine(strFile + ": not written");
+                else
+                    Console.WriteLine(strFile + ":\n" + File.ReadAllText(strTemp + strFile, strFile == files[0] ? Encoding.Unicode : Encoding.UTF8));
             }
         }
     }
