@@ -15,14 +15,21 @@ namespace Tests
 
         static string Guid(int n) => m_tools.GetGuidString(Bytes(n));
 
-        // The login user (managed by boss) in group Team; group Empty has no person and no manager.
+        // The login user (managed by boss) in group Team; group Empty has no person and no manager. A
+        // contact (a person without a login) and a user and group of another domain are not listed.
         static readonly string m_ldif = string.Join("\n",
-            "dn: CN=Me,DC=test,DC=org", "objectClass: person", "objectCategory: person", "cn: Me",
+            "dn: CN=Me,DC=test,DC=org", "objectClass: person", "objectClass: user", "objectCategory: person", "cn: Me",
             "sAMAccountName: " + Environment.UserName, "objectGUID:: " + Convert.ToBase64String(Bytes(1)),
             "mail: me@test.org", "givenName: My", "sn: Self", "description: Lead SN=x, DC=y",
             "manager: CN=Boss,DC=test,DC=org", "",
-            "dn: CN=Boss,DC=test,DC=org", "objectClass: person", "objectCategory: person", "cn: Boss",
+            "dn: CN=Boss,DC=test,DC=org", "objectClass: person", "objectClass: user", "objectCategory: person", "cn: Boss",
             "sAMAccountName: boss", "objectGUID:: " + Convert.ToBase64String(Bytes(2)), "",
+            "dn: CN=Supplier,DC=test,DC=org", "objectClass: person", "objectClass: contact", "objectCategory: person", "cn: Supplier",
+            "objectGUID:: " + Convert.ToBase64String(Bytes(5)), "",
+            "dn: CN=Stranger,DC=other,DC=org", "objectClass: person", "objectClass: user", "objectCategory: person", "cn: Stranger",
+            "sAMAccountName: stranger", "objectGUID:: " + Convert.ToBase64String(Bytes(6)), "",
+            "dn: CN=Others,DC=other,DC=org", "objectClass: group", "objectCategory: group", "cn: Others",
+            "objectGUID:: " + Convert.ToBase64String(Bytes(7)), "",
             "dn: CN=Team,DC=test,DC=org", "objectClass: group", "objectCategory: group", "cn: Team",
             "objectGUID:: " + Convert.ToBase64String(Bytes(3)), "managedBy: CN=Boss,DC=test,DC=org",
             "member: CN=Me,DC=test,DC=org", "",
@@ -77,6 +84,7 @@ namespace Tests
             Assert.StartsWith("SAM=boss,GUID=" + Guid(2), users[1]);
             Assert.Equal("GUID=" + Guid(3) + ",DE=,CO=,ST=,PC=,SA=,CI=,CN=Team,DC=test,DC=org", users[2]);
             Assert.StartsWith("GUID=" + Guid(4), users[3]);
+            Assert.Equal("", users[4]);
         }
 
         [Fact]

@@ -37,10 +37,11 @@ namespace RiskyProjectAV
             m_listGroupsUsers = new ArrayList();
             m_listGroupsMembers = new ArrayList();
             m_listGroupsManagers = new ArrayList();
-            DirectorySearcher usersSearcher = new DirectorySearcher(strDomain);
+            DirectorySearcher usersSearcher = new DirectorySearcher(new DirectoryEntry(strDomain));
 
+            // Users only: a contact is a person too, but has no samaccountname.
             usersSearcher.Filter = string.Format("(objectClass={0})",
-                "person");
+                "user");
             usersSearcher.PropertiesToLoad.Add("distinguishedName");
             usersSearcher.PropertiesToLoad.Add("objectGUID");
             usersSearcher.PropertiesToLoad.Add("description");
@@ -61,136 +62,139 @@ namespace RiskyProjectAV
 
             usersSearcher.SearchScope = SearchScope.Subtree;
 
-            foreach (SearchResult queryResult in usersSearcher.FindAll())
+            using (SearchResultCollection usersResults = usersSearcher.FindAll())
             {
-                // distinguishedName, samaccountname and objectGUID are read without a guard. A
-                // person lacking any of them throws and ends the whole search.
-                string dn = queryResult.Properties["distinguishedName"][0].ToString();
-                string strLogin = queryResult.Properties["samaccountname"][0].ToString();
-                byte[] guid = (byte[])queryResult.Properties["objectGUID"][0];
-                string theGUID = m_tools.GetGuidString(guid);
+                foreach (SearchResult queryResult in usersResults)
+                {
+                    // distinguishedName, samaccountname and objectGUID are read without a guard; every
+                    // user has them.
+                    string dn = queryResult.Properties["distinguishedName"][0].ToString();
+                    string strLogin = queryResult.Properties["samaccountname"][0].ToString();
+                    byte[] guid = (byte[])queryResult.Properties["objectGUID"][0];
+                    string theGUID = m_tools.GetGuidString(guid);
 
-                // Optional attribute. A missing value throws on index 0 and leaves the empty
-                // string; the same pattern follows for each field below.
-                string strDescription = "";
-                try
-                {
-                    strDescription = queryResult.Properties["description"][0].ToString();
-                }
-                catch
-                { }
+                    // Optional attribute. A missing value throws on index 0 and leaves the empty
+                    // string; the same pattern follows for each field below.
+                    string strDescription = "";
+                    try
+                    {
+                        strDescription = queryResult.Properties["description"][0].ToString();
+                    }
+                    catch
+                    { }
 
-                string strLastName = "";
-                try
-                {
-                    strLastName = queryResult.Properties["sn"][0].ToString();
-                }
-                catch
-                { }
-                string strFirstName = "";
-                try
-                {
-                    strFirstName = queryResult.Properties["givenname"][0].ToString();
-                }
-                catch
-                { }
-                string strDisplayName = "";
-                try
-                {
-                    strDisplayName = queryResult.Properties["displayName"][0].ToString();
-                }
-                catch
-                { }
-                string strPhone = "";
-                try
-                {
-                    strPhone = queryResult.Properties["telephoneNumber"][0].ToString();
-                }
-                catch
-                { }
-                string strMail = "";
-                try
-                {
-                    strMail = queryResult.Properties["mail"][0].ToString();
-                }
-                catch
-                { }
-                string strUserCountry = "";
-                try
-                {
-                    strUserCountry = queryResult.Properties["co"][0].ToString();
-                }
-                catch
-                { }
-                string strUserRegion = "";
-                try
-                {
-                    strUserRegion = queryResult.Properties["st"][0].ToString();
-                }
-                catch
-                { }
-                string strUserPostalCode = "";
-                try
-                {
-                    strUserPostalCode = queryResult.Properties["postalCode"][0].ToString();
-                }
-                catch
-                { }
-                string strUserStreet = "";
-                try
-                {
-                    strUserStreet = queryResult.Properties["streetAddress"][0].ToString();
-                }
-                catch
-                { }
-                string strUserCity = "";
-                try
-                {
-                    strUserCity = queryResult.Properties["l"][0].ToString();
-                }
-                catch
-                { }
+                    string strLastName = "";
+                    try
+                    {
+                        strLastName = queryResult.Properties["sn"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strFirstName = "";
+                    try
+                    {
+                        strFirstName = queryResult.Properties["givenname"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strDisplayName = "";
+                    try
+                    {
+                        strDisplayName = queryResult.Properties["displayName"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strPhone = "";
+                    try
+                    {
+                        strPhone = queryResult.Properties["telephoneNumber"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strMail = "";
+                    try
+                    {
+                        strMail = queryResult.Properties["mail"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserCountry = "";
+                    try
+                    {
+                        strUserCountry = queryResult.Properties["co"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserRegion = "";
+                    try
+                    {
+                        strUserRegion = queryResult.Properties["st"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserPostalCode = "";
+                    try
+                    {
+                        strUserPostalCode = queryResult.Properties["postalCode"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserStreet = "";
+                    try
+                    {
+                        strUserStreet = queryResult.Properties["streetAddress"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserCity = "";
+                    try
+                    {
+                        strUserCity = queryResult.Properties["l"][0].ToString();
+                    }
+                    catch
+                    { }
 
-                string strUserMobilePhone = "";
-                try
-                {
-                    strUserMobilePhone = queryResult.Properties["mobile"][0].ToString();
-                }
-                catch
-                { }
-                string strUserHomePhone = "";
-                try
-                {
-                    strUserHomePhone = queryResult.Properties["homephone"][0].ToString();
-                }
-                catch
-                { }
+                    string strUserMobilePhone = "";
+                    try
+                    {
+                        strUserMobilePhone = queryResult.Properties["mobile"][0].ToString();
+                    }
+                    catch
+                    { }
+                    string strUserHomePhone = "";
+                    try
+                    {
+                        strUserHomePhone = queryResult.Properties["homephone"][0].ToString();
+                    }
+                    catch
+                    { }
 
-                string strUserManager = "";
-                try
-                {
-                    strUserManager = queryResult.Properties["manager"][0].ToString();
+                    string strUserManager = "";
+                    try
+                    {
+                        strUserManager = queryResult.Properties["manager"][0].ToString();
+                    }
+                    catch
+                    { }
+
+                    // Binds to the manager's entry once per user. A manager DN that cannot be bound
+                    // throws out of the loop.
+                    string strUserManagerGuid = GetGuidFromDistinguishedName(strUserManager);
+
+                    // Field values pass through ReplaceKeyword so that a value containing, say, "SN="
+                    // cannot be read as a new field. The DN goes last and unaltered because it carries
+                    // its own "CN=", "OU=" and "DC=" parts.
+                    m_listGroupsUsers.Add("SAM=" + ReplaceKeyword(strLogin) +  ",GUID=" + theGUID + ",DE=" + ReplaceKeyword(strDescription) +
+                        ",SN=" + ReplaceKeyword(strLastName) + ",GN=" + ReplaceKeyword(strFirstName) +
+                        ",PH=" + ReplaceKeyword(strPhone) + ",MA=" + ReplaceKeyword(strMail) + ",DN=" + ReplaceKeyword(strDisplayName) +
+                        ",MG=" + ReplaceKeyword(strUserManagerGuid) +
+                        ",CO=" + ReplaceKeyword(strUserCountry) + ",ST=" + ReplaceKeyword(strUserRegion) + ",PC=" + ReplaceKeyword(strUserPostalCode) +
+                        ",SA=" + ReplaceKeyword(strUserStreet) + ",CI=" + ReplaceKeyword(strUserCity) + ",MP=" + ReplaceKeyword(strUserMobilePhone) + ",HP=" + ReplaceKeyword(strUserHomePhone) + ","
+                        + dn);
                 }
-                catch
-                { }
-
-                // Binds to the manager's entry once per user. A manager DN that cannot be bound
-                // throws out of the loop.
-                string strUserManagerGuid = GetGuidFromDistinguishedName(strUserManager);
-
-                // Field values pass through ReplaceKeyword so that a value containing, say, "SN="
-                // cannot be read as a new field. The DN goes last and unaltered because it carries
-                // its own "CN=", "OU=" and "DC=" parts.
-                m_listGroupsUsers.Add("SAM=" + ReplaceKeyword(strLogin) +  ",GUID=" + theGUID + ",DE=" + ReplaceKeyword(strDescription) +
-                    ",SN=" + ReplaceKeyword(strLastName) + ",GN=" + ReplaceKeyword(strFirstName) +
-                    ",PH=" + ReplaceKeyword(strPhone) + ",MA=" + ReplaceKeyword(strMail) + ",DN=" + ReplaceKeyword(strDisplayName) +
-                    ",MG=" + ReplaceKeyword(strUserManagerGuid) +
-                    ",CO=" + ReplaceKeyword(strUserCountry) + ",ST=" + ReplaceKeyword(strUserRegion) + ",PC=" + ReplaceKeyword(strUserPostalCode) +
-                    ",SA=" + ReplaceKeyword(strUserStreet) + ",CI=" + ReplaceKeyword(strUserCity) + ",MP=" + ReplaceKeyword(strUserMobilePhone) + ",HP=" + ReplaceKeyword(strUserHomePhone) + ","
-                    + dn);
             }
 
-            DirectorySearcher groupsSearcher = new DirectorySearcher(strDomain);
+            DirectorySearcher groupsSearcher = new DirectorySearcher(new DirectoryEntry(strDomain));
 
             // Organisational units are returned alongside groups, and each one also gets a member
             // query below.
@@ -208,82 +212,87 @@ namespace RiskyProjectAV
 
             try
             {
-                foreach (SearchResult queryResult in groupsSearcher.FindAll())
+                using (SearchResultCollection groupsResults = groupsSearcher.FindAll())
                 {
-                    // Binds to the entry itself to read distinguishedName, objectGUID and
-                    // managedBy.
-                    DirectoryEntry groupsDirectoryEntry = queryResult.GetDirectoryEntry();
-                    string dn = groupsDirectoryEntry.Properties["distinguishedName"].Value.ToString();
+                    foreach (SearchResult queryResult in groupsResults)
+                    {
+                        // Binds to the entry itself to read distinguishedName, objectGUID and
+                        // managedBy.
+                        using (DirectoryEntry groupsDirectoryEntry = queryResult.GetDirectoryEntry())
+                        {
+                            string dn = groupsDirectoryEntry.Properties["distinguishedName"].Value.ToString();
 
-                    byte[] guid = (byte[])groupsDirectoryEntry.Properties["objectGUID"][0];
-                    string theGUID = m_tools.GetGuidString(guid);
-                    string strDescription = "";
-                    try
-                    {
-                        strDescription = queryResult.Properties["description"][0].ToString();
-                    }
-                    catch
-                    { }
-                    string strCountry = "";
-                    try
-                    {
-                        strCountry = queryResult.Properties["co"][0].ToString();
-                    }
-                    catch
-                    { }
-                    string strState = "";
-                    try
-                    {
-                        strState = queryResult.Properties["st"][0].ToString();
-                    }
-                    catch
-                    { }
-                    string strPostalCode = "";
-                    try
-                    {
-                        strPostalCode = queryResult.Properties["postalCode"][0].ToString();
-                    }
-                    catch
-                    { }
-                    string strStreet = "";
-                    try
-                    {
-                        strStreet = queryResult.Properties["street"][0].ToString();
-                    }
-                    catch
-                    { }
-                    string strCity = "";
-                    try
-                    {
-                        strCity = queryResult.Properties["l"][0].ToString();
-                    }
-                    catch
-                    { }
+                            byte[] guid = (byte[])groupsDirectoryEntry.Properties["objectGUID"][0];
+                            string theGUID = m_tools.GetGuidString(guid);
+                            string strDescription = "";
+                            try
+                            {
+                                strDescription = queryResult.Properties["description"][0].ToString();
+                            }
+                            catch
+                            { }
+                            string strCountry = "";
+                            try
+                            {
+                                strCountry = queryResult.Properties["co"][0].ToString();
+                            }
+                            catch
+                            { }
+                            string strState = "";
+                            try
+                            {
+                                strState = queryResult.Properties["st"][0].ToString();
+                            }
+                            catch
+                            { }
+                            string strPostalCode = "";
+                            try
+                            {
+                                strPostalCode = queryResult.Properties["postalCode"][0].ToString();
+                            }
+                            catch
+                            { }
+                            string strStreet = "";
+                            try
+                            {
+                                strStreet = queryResult.Properties["street"][0].ToString();
+                            }
+                            catch
+                            { }
+                            string strCity = "";
+                            try
+                            {
+                                strCity = queryResult.Properties["l"][0].ToString();
+                            }
+                            catch
+                            { }
                     
-                    m_listGroupsUsers.Add("GUID=" + theGUID + ",DE=" + strDescription + ",CO=" +
-                        ReplaceKeyword(strCountry) + ",ST=" + ReplaceKeyword(strState) + ",PC=" + ReplaceKeyword(strPostalCode) +
-                        ",SA=" + ReplaceKeyword(strStreet) + ",CI=" + ReplaceKeyword(strCity) + "," + dn);
+                            m_listGroupsUsers.Add("GUID=" + theGUID + ",DE=" + ReplaceKeyword(strDescription) + ",CO=" +
+                                ReplaceKeyword(strCountry) + ",ST=" + ReplaceKeyword(strState) + ",PC=" + ReplaceKeyword(strPostalCode) +
+                                ",SA=" + ReplaceKeyword(strStreet) + ",CI=" + ReplaceKeyword(strCity) + "," + dn);
 
 
-                    string strManageByUser = "";
-                    try
-                    {
-                        strManageByUser = groupsDirectoryEntry.Properties["managedBy"].Value.ToString();
+                            string strManageByUser = "";
+                            try
+                            {
+                                strManageByUser = groupsDirectoryEntry.Properties["managedBy"].Value.ToString();
+                            }
+                            catch
+                            { }
+                            string strGuidManageByUser = GetGuidFromDistinguishedName(strManageByUser);
+
+                            // Only groups whose manager resolves get an entry, and each entry holds
+                            // exactly one comma, which Main relies on.
+                            if (strGuidManageByUser != "")
+                                m_listGroupsManagers.Add(theGUID + "," + strGuidManageByUser);
+
+
+                            // Runs one extra directory search per group or unit, and adds its result to
+                            // the members list.
+                            GetUsersInGroup(strDomain, dn, theGUID);
+                        }
+
                     }
-                    catch
-                    { }
-                    string strGuidManageByUser = GetGuidFromDistinguishedName(strManageByUser);
-
-                    // Only groups whose manager resolves get an entry, and each entry holds
-                    // exactly one comma, which Main relies on.
-                    if (strGuidManageByUser != "")
-                        m_listGroupsManagers.Add(theGUID + "," + strGuidManageByUser);
-
-
-                    // Runs one extra directory search per group or unit, and adds its result to
-                    // the members list.
-                    GetUsersInGroup(dn, theGUID);
-
                 }
             }
             catch (Exception exc)
@@ -303,9 +312,11 @@ namespace RiskyProjectAV
             string strResult = "";
             if (strName != "")
             {
-                DirectoryEntry d = new DirectoryEntry("LDAP://" + strName);
-                byte[] guid = d.Guid.ToByteArray();
-                strResult = m_tools.GetGuidString(guid);
+                using (DirectoryEntry d = new DirectoryEntry("LDAP://" + strName))
+                {
+                    byte[] guid = d.Guid.ToByteArray();
+                    strResult = m_tools.GetGuidString(guid);
+                }
             }
 
             return strResult;
@@ -363,11 +374,11 @@ namespace RiskyProjectAV
         //=================================================================================================
         // Function Name: GetUsersInGroup
         //=================================================================================================
-        static void GetUsersInGroup(string strGroupDN, string strParentGuid)
+        static void GetUsersInGroup(string strDomain, string strGroupDN, string strParentGuid)
         {
 
-            // The group's DN, as given, is used as the search root.
-            DirectorySearcher usersSearcher = new DirectorySearcher(strGroupDN);
+            // The domain is the search root; the group's DN goes into the filter.
+            DirectorySearcher usersSearcher = new DirectorySearcher(new DirectoryEntry(strDomain));
 
             usersSearcher.Filter = String.Format(
                   "(&(memberOf={0})(objectClass=person))",
@@ -376,12 +387,15 @@ namespace RiskyProjectAV
             // Entry format: the group GUID, then each member GUID, each followed by a comma. A
             // group with no person members gives "{guid}," with one comma, and Main drops it.
             string strGroupMembers = strParentGuid + ",";
-            foreach (SearchResult queryResult in usersSearcher.FindAll())
+            using (SearchResultCollection usersResults = usersSearcher.FindAll())
             {
-                byte[] guid = (byte[])queryResult.Properties["objectGUID"][0];
-                string theGUID = m_tools.GetGuidString(guid);
+                foreach (SearchResult queryResult in usersResults)
+                {
+                    byte[] guid = (byte[])queryResult.Properties["objectGUID"][0];
+                    string theGUID = m_tools.GetGuidString(guid);
 
-                strGroupMembers = strGroupMembers + theGUID + ",";
+                    strGroupMembers = strGroupMembers + theGUID + ",";
+                }
             }
             m_listGroupsMembers.Add(strGroupMembers);
 

@@ -133,17 +133,38 @@ namespace System.DirectoryServices
 
     public class DirectorySearcher
     {
-        // Every entry of the file is searched, whatever the root.
-        public DirectorySearcher(string searchRoot) { }
+        readonly string root;
+
+        // Without a search root every entry of the file is searched.
+        public DirectorySearcher(string filter) { Filter = filter; }
+
+        // The root's entry and the entries below it, whose DN ends in the root's.
+        public DirectorySearcher(DirectoryEntry searchRoot) { root = searchRoot.dn; }
 
         public string Filter { get; set; }
         public StringCollection PropertiesToLoad { get; } = new StringCollection();
         public SearchScope SearchScope { get; set; }
 
-        public IEnumerable<SearchResult> FindAll()
+        public SearchResultCollection FindAll()
         {
-            return LdifDirectory.Entries.Where(e => LdifDirectory.Matches(e, Filter)).Select(e => new SearchResult(e, PropertiesToLoad)).ToList();
+            return new SearchResultCollection(LdifDirectory.Entries
+                .Where(e => root == null || string.Equals(e.Dn, root, StringComparison.OrdinalIgnoreCase) || e.Dn.EndsWith("," + root, StringComparison.OrdinalIgnoreCase))
+                .Where(e => LdifDirectory.Matches(e, Filter)).Select(e => new SearchResult(e, PropertiesToLoad)).ToList());
         }
+    }
+
+    public class SearchResultCollection : IEnumerable<SearchResult>, IDisposable
+    {
+        readonly List<SearchResult> results;
+
+        internal SearchResultCollection(List<SearchResult> results) { this.results = results; }
+
+        public IEnumerator<SearchResult> GetEnumerator() => results.GetEnumerator();
+
+        Collections.IEnumerator Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
+        // Nothing unmanaged is held.
+        public void Dispose() { }
     }
 
     public class SearchResult
@@ -161,9 +182,9 @@ namespace System.DirectoryServices
         public DirectoryEntry GetDirectoryEntry() => new DirectoryEntry("LDAP://" + entry.Dn);
     }
 
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
-        readonly string dn;
+        internal readonly string dn;
 
         public DirectoryEntry(string path)
         {
@@ -174,6 +195,8 @@ namespace System.DirectoryServices
         public PropertyCollection Properties => new PropertyCollection(LdifDirectory.Find(dn), null);
 
         public Guid Guid => LdifDirectory.Find(dn).Guid.Value;
+
+        public void Dispose() { }
     }
 }
 
