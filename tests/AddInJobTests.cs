@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using Microsoft.Office.Interop.MSProject;
 using RPCommonRibbon_ProjectAddin;
 using Xunit;
 using Task = Microsoft.Office.Interop.MSProject.Task;
@@ -123,6 +124,15 @@ namespace Tests
         public void ExportWritesTheProject()
         {
             var app = Open(new int[0], Schedule);
+            // An inserted project whose only resource comes from the shared pool inserts one more,
+            // whose material resource has no calendar.
+            Resource pooled = new Resource { Name = "Pooled" };
+            Project inserted = new Project(), nested = new Project();
+            app.ActiveProject.Resources.Add(pooled);
+            inserted.Resources.Add(pooled);
+            nested.Resources.Add(new Resource { Name = "Nested", Type = PjResourceTypes.pjResourceTypeMaterial });
+            inserted.Subprojects.Add(new Subproject { SourceProject = nested });
+            app.ActiveProject.Subprojects.Add(new Subproject { SourceProject = inserted });
             string strFile = TempFile("");
             StringCollection where = new StringCollection(), errors = new StringCollection();
 
@@ -130,6 +140,8 @@ namespace Tests
             string[] lines = File.ReadAllLines(strFile);
             Assert.Equal("XL01", lines[0]);
             Assert.StartsWith("1,C,5,5,1920,0,1,", lines[lines.Length - 2]);
+            Assert.Single(lines, l => l.StartsWith("10,Pooled,"));
+            Assert.Single(lines, l => l.StartsWith("10,Nested,"));
             Assert.Empty(where);
         }
 

@@ -190,15 +190,19 @@ namespace RPCommonRibbon_ProjectAddin
                             {
                                 strListResource.Add(resourceGuid);
                                 string Where = "Resource " + resource.Name;
-                                ExportXLLCalendar(resource.Calendar, sb, tempFilePathLog, bDiagnostics, Where, ref strListWhere, ref strListError);
+                                // A material or cost resource has no calendar.
+                                if (resource.Calendar != null)
+                                {
+                                    ExportXLLCalendar(resource.Calendar, sb, tempFilePathLog, bDiagnostics, Where, ref strListWhere, ref strListError);
+                                }
                                 ExportXLLResource(resource, sb, bDiagnostics, ref strListWhere, ref strListError);
-                                // Recursing into the inserted project reaches its own subprojects.
-                                // GUIDs already in strListResource are skipped, so revisiting the
-                                // same project writes nothing twice.
-                                ExportXLLAllResources(insertedProject, sb, strListResource, tempFilePathLog, bDiagnostics, ref strListWhere, ref strListError);
                             }
                         }
                     }
+                    // Recursing into the inserted project reaches its own subprojects, even when
+                    // all its resources were written already. GUIDs already in strListResource are
+                    // skipped, so revisiting the same project writes nothing twice.
+                    ExportXLLAllResources(insertedProject, sb, strListResource, tempFilePathLog, bDiagnostics, ref strListWhere, ref strListError);
                 }
             }
             catch
@@ -266,14 +270,14 @@ namespace RPCommonRibbon_ProjectAddin
                                 strListCalendar.Add(calendarGuid);
                                 string Where = "Calendar " + calendar.Name;
                                 ExportXLLCalendar(calendar, sb, tempFilePathLog, bDiagnostics, Where, ref strListWhere, ref strListError);
-                                // Recursing into the inserted project reaches calendars of nested
-                                // subprojects. The shared GUID list stops repeated output when the
-                                // same project is entered again.
-                                ExportXLLAllCalendars(insertedProject, sb, strListCalendar, tempFilePathLog, bDiagnostics, ref strListWhere, ref strListError);
                             }
 
                         }
                     }
+                    // Recursing into the inserted project reaches calendars of nested
+                    // subprojects. The shared GUID list stops repeated output when the
+                    // same project is entered again.
+                    ExportXLLAllCalendars(insertedProject, sb, strListCalendar, tempFilePathLog, bDiagnostics, ref strListWhere, ref strListError);
                 }
             }
             catch
