@@ -1658,6 +1658,11 @@ namespace RPCommonRibbon_ProjectAddin
                 m_rpProgress.Hide();
             }
 
+            // Done exporting data
+            // Unlock the project
+            // before the file is written, so that a failed write does not leave it manual.
+            projApp.Calculation = inCalculation;
+
             // In diagnostic mode nothing is written and the method always returns false; problems
             // are reported only through strListWhere and strListError.
             changed = false;
@@ -1690,10 +1695,6 @@ namespace RPCommonRibbon_ProjectAddin
                     }
                 }
             }
-            // Done exporting data
-            // Unlock the project
-            projApp.Calculation = inCalculation;
-
             // Smacking the program around store cached result
             if (bDiagnostics == false)
             {

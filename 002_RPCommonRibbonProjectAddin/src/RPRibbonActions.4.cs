@@ -28,47 +28,53 @@ namespace RPCommonRibbon_ProjectAddin
                 return;
             }
             // Calculation is switched to manual while values are written and put back at the end,
-            // so the schedule is not recalculated per task. An exception before the end leaves it
-            // manual.
+            // so the schedule is not recalculated per task. The end is reached also when an
+            // exception stops the writing.
             Microsoft.Office.Interop.MSProject.PjCalculation calcTemp = projApp.Calculation;
             projApp.Calculation = Microsoft.Office.Interop.MSProject.PjCalculation.pjManual;
-            int nCount = projApp.ActiveSelection.Tasks.Count;
-            int nCol1 = 10;
-            if (bCost == true)
-                nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
-            else
-                nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribDur", "10"));
-            int nBase = Convert.ToInt32(GetInputStringBoth("Settings", "MapCostBase", "0"));
-            Microsoft.Office.Interop.MSProject.Tasks tasks = projApp.ActiveSelection.Tasks;
             int nCountTotal1 = 0;
-            System.Collections.Hashtable tempMap = new System.Collections.Hashtable();                    
-            // The total is counted up front only to size the progress bar; tempMap is discarded
-            // afterwards.
-            GetTaskCount(tasks, ref nCountTotal1, tempMap);           
-            if (nCountTotal1 > 0)
+            try
             {
-                m_rpProgress.SetMaximum(nCountTotal1);
-                // The progress window is shown only above 500 tasks, owned by the main Project
-                // window; the same test hides it.
+                int nCount = projApp.ActiveSelection.Tasks.Count;
+                int nCol1 = 10;
+                if (bCost == true)
+                    nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
+                else
+                    nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribDur", "10"));
+                int nBase = Convert.ToInt32(GetInputStringBoth("Settings", "MapCostBase", "0"));
+                Microsoft.Office.Interop.MSProject.Tasks tasks = projApp.ActiveSelection.Tasks;
+                System.Collections.Hashtable tempMap = new System.Collections.Hashtable();                    
+                // The total is counted up front only to size the progress bar; tempMap is discarded
+                // afterwards.
+                GetTaskCount(tasks, ref nCountTotal1, tempMap);           
+                if (nCountTotal1 > 0)
+                {
+                    m_rpProgress.SetMaximum(nCountTotal1);
+                    // The progress window is shown only above 500 tasks, owned by the main Project
+                    // window; the same test hides it.
+                    if (nCountTotal1 > 500)
+                    {
+                        IntPtr hWnd1 = FindWindow("JWinproj-WhimperMainClass", null);
+                        m_rpProgress.Show(new WindowWrapper(hWnd1));
+                        m_rpProgress.Invalidate();
+                    }
+                }
+                System.Collections.Hashtable mapTask = new System.Collections.Hashtable();
+                SetInputDistribForTasks(tasks, strDistrib1, bCost, nCol1, false, nCountTotal1, nBase, mapTask);  
+                SetInputStringBoth("OutputDuration", "");
+                SetInputStringBoth("OutputCost", "");
+                SetInputStringBoth("InputDuration", "");
+                SetInputStringBoth("InputCost", "");
+            }
+            finally
+            {
                 if (nCountTotal1 > 500)
                 {
-                    IntPtr hWnd1 = FindWindow("JWinproj-WhimperMainClass", null);
-                    m_rpProgress.Show(new WindowWrapper(hWnd1));
-                    m_rpProgress.Invalidate();
+                    m_rpProgress.Hide();
                 }
+                Cursor.Current = Cursors.Default;
+                projApp.Calculation = calcTemp;
             }
-            System.Collections.Hashtable mapTask = new System.Collections.Hashtable();
-            SetInputDistribForTasks(tasks, strDistrib1, bCost, nCol1, false, nCountTotal1, nBase, mapTask);  
-            SetInputStringBoth("OutputDuration", "");
-            SetInputStringBoth("OutputCost", "");
-            SetInputStringBoth("InputDuration", "");
-            SetInputStringBoth("InputCost", "");
-            if (nCountTotal1 > 500)
-            {
-                m_rpProgress.Hide();
-            }
-            Cursor.Current = Cursors.Default;
-            projApp.Calculation = calcTemp;
             return;
         }
 
@@ -114,11 +120,12 @@ namespace RPCommonRibbon_ProjectAddin
                 nID++;
                 if (tempTask != null)
                 {
-                    // Unlike GetTaskCount, this keys on UniqueID alone, so tasks from different
-                    // projects with equal UniqueID are listed once.
-                    if (!map.ContainsKey(tempTask.UniqueID))
+                    // As in GetTaskCount, the key joins UniqueID with the project, so tasks from
+                    // different projects with equal UniqueID are each listed.
+                    string strKey = String.Format("{0}{1}", tempTask.UniqueID, tempTask.Project);
+                    if (!map.ContainsKey(strKey))
                     {
-                        map[tempTask.UniqueID] = true;
+                        map[strKey] = true;
                         Microsoft.Office.Interop.MSProject.Tasks taskOut = tempTask.OutlineChildren;                       
                         if (taskOut.Count > 0)
                         {                           

@@ -305,7 +305,7 @@ namespace RPCommonRibbon_ProjectAddin
 
         /// <summary>
         /// Clears distribution data for each task in the collection and recurses into outline
-        /// children. The map carries the visited UniqueIDs across every level of the recursion, so
+        /// children. The map carries the visited tasks across every level of the recursion, so
         /// each task is processed at most once per run.
         /// </summary>
         public static void CleanForTasks(Microsoft.Office.Interop.MSProject.Tasks tasks, ref bool bFoundCost, ref bool bFoundDuration,
@@ -320,13 +320,14 @@ namespace RPCommonRibbon_ProjectAddin
             for (int i = 0; i < nTasks; i++)
             {
                 MSProject.Task task = tasks[nTsk++];
-                // UniqueID is used as the visited key because the same task can be reached twice:
-                // once from the selection and again as an outline child of a selected summary
-                // task. Without this check its fields would be cleared twice and the recursion
-                // could repeat whole subtrees.
-                if (task == null || map.ContainsKey(task.UniqueID))
+                // UniqueID joined with the project is used as the visited key because the same
+                // task can be reached twice: once from the selection and again as an outline child
+                // of a selected summary task. Without this check its fields would be cleared twice
+                // and the recursion could repeat whole subtrees. UniqueID alone can repeat across
+                // the projects of a consolidated view.
+                if (task == null || map.ContainsKey(task.UniqueID + task.Project))
                     continue;
-                map[task.UniqueID] = true;
+                map[task.UniqueID + task.Project] = true;
                 MSProject.Tasks childrens = task.OutlineChildren;
                 if (childrens.Count > 0)
                 {
