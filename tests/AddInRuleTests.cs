@@ -167,7 +167,8 @@ namespace Tests
             Set("Pro", "Path", "");
             Assert.Equal(new[] { "Statistical Distribution: RiskyProject is not found. Please launch RiskyProject from Windows start menu and then try to define distribution again" },
                 Answer(() => RPRibbonActions.ShowInputDistrib(app, false, true)));
-            Assert.StartsWith("2^4800^4800^4800^", Get("Pro", "InputDuration"));
+            // A zero-width range keeps every field, the elapsed flag last.
+            Assert.Matches(@"^2\^4800\^4800\^4800\^[0-9]+\^0\^2\^1\^0.5\^0$", Get("Pro", "InputDuration"));
         }
     }
 }
