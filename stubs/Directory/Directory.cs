@@ -153,15 +153,13 @@ namespace System.DirectoryServices
         }
     }
 
-    public class SearchResultCollection : IEnumerable<SearchResult>, IDisposable
+    public class SearchResultCollection : Collections.IEnumerable, IDisposable
     {
         readonly List<SearchResult> results;
 
         internal SearchResultCollection(List<SearchResult> results) { this.results = results; }
 
-        public IEnumerator<SearchResult> GetEnumerator() => results.GetEnumerator();
-
-        Collections.IEnumerator Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public Collections.IEnumerator GetEnumerator() => results.GetEnumerator();
 
         // Nothing unmanaged is held.
         public void Dispose() { }
