@@ -3,11 +3,13 @@ using System.Collections;
 using System.DirectoryServices;
 
 namespace RiskyProjectAV
-{/// <summary>
-/// Class GetGroupMembers
-/// </summary>
+{
+    /// <summary>
+    /// Class GetGroupMembers
+    /// </summary>
     class GetGroupMembers
-    {static ArrayList m_listGroupsUsers = null;
+    {
+        static ArrayList m_listGroupsUsers = null;
         /// <summary>
         /// The three lists are static and are replaced on each GetFullList call. The getters return
         /// the lists from the latest call, or null before any call.
@@ -199,7 +201,7 @@ namespace RiskyProjectAV
             // Organisational units are returned alongside groups, and each one also gets a member
             // query below.
             groupsSearcher.Filter = "(|(objectCategory=group)(objectCategory=organizationalUnit))";
-           groupsSearcher.PropertiesToLoad.Add("distinguishedName");
+            groupsSearcher.PropertiesToLoad.Add("distinguishedName");
             groupsSearcher.PropertiesToLoad.Add("objectGUID");
             groupsSearcher.PropertiesToLoad.Add("description");
             groupsSearcher.PropertiesToLoad.Add("managedBy");

@@ -1,19 +1,19 @@
 using System;
 using System.Collections;
-using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
-using System.IO;
 using System.Text;
 using Microsoft.Win32;
 
 using System.Runtime.InteropServices;
 
 namespace RiskyProjectAV
-{/// <summary>
-/// Class Program
-/// </summary>
+{
+    /// <summary>
+    /// Class Program
+    /// </summary>
     static class Program
-    {static RiskyProjectVersion m_nVersion = RiskyProjectVersion.Prof;
+    {
+        static RiskyProjectVersion m_nVersion = RiskyProjectVersion.Prof;
         static RiskyProjectAVTools m_tools = new RiskyProjectAVTools();
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
@@ -58,14 +58,13 @@ namespace RiskyProjectAV
                 }
             }
             
-            string strProf = m_nVersion.ToString();
             string strDomain = "";
             ADRequest nADRequest = ADRequest.UserAccess;
-             // Reads the handle, domain and request values from the selected registry key and
-             // clears them there.
-             string strRiskyProjectHWND = GetRiskyProjectHWNDAll(ref strDomain, ref nADRequest);
+            // Reads the handle, domain and request values from the selected registry key and
+            // clears them there.
+            string strRiskyProjectHWND = GetRiskyProjectHWNDAll(ref strDomain, ref nADRequest);
 
-             strDomain = m_tools.GetDomainString(strDomain);
+            strDomain = m_tools.GetDomainString(strDomain);
 
 
             string strGUID = "";
@@ -76,16 +75,16 @@ namespace RiskyProjectAV
             string strSurname  = "";
             string strGivenName = "";
             string strPhone = "";
-            string strGuidGrouList = "";
-            ArrayList listUsersGroups1 = null;
-            ArrayList listUsersGroups2 = null;
-            ArrayList listUsersGroups3 = null;
+            string strGuidGroupList = "";
+            ArrayList listGroupsMembers = null;
+            ArrayList listGroupsManagers = null;
+            ArrayList listGroupsUsers = null;
 
             try
             {
                 GetGroupMembers membersGroup = new GetGroupMembers();
 
-            try
+                try
                 {
                     // UserPrincipal.Current throws when the current user cannot be resolved in a
                     // directory; the GUID then stays empty.
@@ -104,9 +103,9 @@ namespace RiskyProjectAV
                     strGUID = m_tools.ADOEncodeString(strGUID);
                     SetInputStringAll("OutputGUID", strGUID);
                     // A handle that is not numeric throws here, outside any handler.
-                    int iInt = Convert.ToInt32(strRiskyProjectHWND);
-                    if (Convert.ToInt32(strRiskyProjectHWND) != 0)
-                        SendMessage(new IntPtr(iInt), 5024, new IntPtr(0), new IntPtr(0));
+                    int iHWND = Convert.ToInt32(strRiskyProjectHWND);
+                    if (iHWND != 0)
+                        SendMessage(new IntPtr(iHWND), 5024, new IntPtr(0), new IntPtr(0));
                     return;
                 }
                 try
@@ -167,7 +166,7 @@ namespace RiskyProjectAV
                             byte[] guid = p.Guid.Value.ToByteArray();
                             string strGuid = m_tools.GetGuidString(guid);
 
-                            strGuidGrouList = strGuidGrouList + strGuid + ",";
+                            strGuidGroupList = strGuidGroupList + strGuid + ",";
                         }
                     }
                     catch
@@ -177,9 +176,9 @@ namespace RiskyProjectAV
                 // null and the hierarchy files are written empty.
                 if (nADRequest == ADRequest.Hierarchy || nADRequest == ADRequest.Both)
                 {
-                    listUsersGroups3 = membersGroup.GetFullList(strDomain);
-                    listUsersGroups1 = membersGroup.GetListOfMembers();
-                    listUsersGroups2 = membersGroup.GetListOfManagers();
+                    listGroupsUsers = membersGroup.GetFullList(strDomain);
+                    listGroupsMembers = membersGroup.GetListOfMembers();
+                    listGroupsManagers = membersGroup.GetListOfManagers();
                 }
             }
             catch
@@ -189,14 +188,13 @@ namespace RiskyProjectAV
             if (strRiskyProjectHWND != "")
             {
                 string strOutputGroupsMembers = "";
-                if (listUsersGroups1 != null)
+                if (listGroupsMembers != null)
                 {
 
-                    foreach (string obj in listUsersGroups1)
+                    foreach (string obj in listGroupsMembers)
                     {
                         int iSymbolCount = 0;
-                        string strVal = obj;
-                        foreach (char cChar in strVal)
+                        foreach (char cChar in obj)
                         {
                             if (cChar == ',')
                                 iSymbolCount++;
@@ -207,14 +205,13 @@ namespace RiskyProjectAV
                     }
                 }
                 string strOutputGroupsManagers = "";
-                if (listUsersGroups2 != null)
+                if (listGroupsManagers != null)
                 {
 
-                    foreach (string obj in listUsersGroups2)
+                    foreach (string obj in listGroupsManagers)
                     {
                         int iSymbolCount = 0;
-                        string strVal = obj;
-                        foreach (char cChar in strVal)
+                        foreach (char cChar in obj)
                         {
                             if (cChar == ',')
                                 iSymbolCount++;
@@ -226,10 +223,10 @@ namespace RiskyProjectAV
                 }
 
                 string strOutputGroupsUsers = "";
-                if (listUsersGroups3 != null)
+                if (listGroupsUsers != null)
                 {
 
-                    foreach (string obj in listUsersGroups3)
+                    foreach (string obj in listGroupsUsers)
                     {
                         strOutputGroupsUsers = strOutputGroupsUsers + obj + "\n";
                     }
@@ -268,7 +265,7 @@ namespace RiskyProjectAV
 
                 // The group list is written as UTF-16. The three hierarchy files use
                 // WriteAllText's default UTF-8.
-                System.IO.File.WriteAllText(strTempPath + "OutputGuidGroupList", strGuidGrouList, Encoding.Unicode);
+                System.IO.File.WriteAllText(strTempPath + "OutputGuidGroupList", strGuidGroupList, Encoding.Unicode);
 
                 if (nADRequest == ADRequest.Hierarchy || nADRequest == ADRequest.Both)
                 {
@@ -281,9 +278,9 @@ namespace RiskyProjectAV
 
                 // Message 5024 tells the caller that results are ready, so every value and file
                 // must be written before it. A handle of 0 skips it.
-                int iInt = Convert.ToInt32(strRiskyProjectHWND);
-                if (iInt != 0)
-                    SendMessage(new IntPtr(iInt), 5024, new IntPtr(0), new IntPtr(0));
+                int iHWND = Convert.ToInt32(strRiskyProjectHWND);
+                if (iHWND != 0)
+                    SendMessage(new IntPtr(iHWND), 5024, new IntPtr(0), new IntPtr(0));
 
             }
         }

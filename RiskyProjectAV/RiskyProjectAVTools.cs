@@ -1,11 +1,13 @@
 using System;
 
 namespace RiskyProjectAV
-{/// <summary>
-/// Class Tools
-/// </summary>
+{
+    /// <summary>
+    /// Class Tools
+    /// </summary>
     class RiskyProjectAVTools
-    {static Random m_autoRand = new Random();
+    {
+        static Random m_autoRand = new Random();
 
         /// <summary>
         /// Reverses ADOEncodeString. It drops the 31-character prefix, then shifts even positions
@@ -15,17 +17,17 @@ namespace RiskyProjectAV
         public string ADODecodeString(string strResult1)
         {
             string strConnectionField = strResult1.Substring(31);
-             string strConnectionString = "";
+            string strConnectionString = "";
             for (int i = 0; i < strConnectionField.Length; i++)
             {
                 char cChar = strConnectionField[i];
                 if (i % 2 == 0)
                 {
-                    strConnectionString = strConnectionString + ((char)((int)cChar - 2)).ToString();
+                    strConnectionString = strConnectionString + ((char)(cChar - 2)).ToString();
                 }
                 else
                 {
-                    strConnectionString = strConnectionString + ((char)((int)cChar + 2)).ToString();
+                    strConnectionString = strConnectionString + ((char)(cChar + 2)).ToString();
                 }
             }
             return strConnectionString;
@@ -49,11 +51,11 @@ namespace RiskyProjectAV
                         char cChar = strConnectionString[i];
                         if (i % 2 == 0)
                         {
-                            strConnectionField = strConnectionField + ((char)((int)cChar + 2)).ToString();
+                            strConnectionField = strConnectionField + ((char)(cChar + 2)).ToString();
                         }
                         else
                         {
-                            strConnectionField = strConnectionField + ((char)((int)cChar - 2)).ToString();
+                            strConnectionField = strConnectionField + ((char)(cChar - 2)).ToString();
                         }
                     }
                 }
@@ -62,15 +64,14 @@ namespace RiskyProjectAV
             {
 
             }
-            string strResult1;
-            strResult1 = "";
+            string strResult1 = "";
             // Each prefix character falls in 33..125, because NextDouble is below 1 and 93 * dRand
             // truncates to at most 92.
             for (int i = 0; i < 31; i++)
             {
                 double dRand = m_autoRand.NextDouble();
-                int iRand = 33 + (int)(((double)(93) * dRand));
-                strResult1 = strResult1 + ((char)(iRand)).ToString();
+                int iRand = 33 + (int)(93 * dRand);
+                strResult1 = strResult1 + ((char)iRand).ToString();
             }
             return strResult1 + strConnectionField;
         }
@@ -93,7 +94,7 @@ namespace RiskyProjectAV
             foreach (byte b in bArr)
                 strResult += b.ToString("x2");
 
-             int iSymbolCount = 0;
+            int iSymbolCount = 0;
             string strGuid = "";
             foreach (char cChar in strResult)
             {
