@@ -22,7 +22,7 @@ namespace RPCommonRibbon_ProjectAddin
                 sErrorTitle = "Error in HIGH duration field";
             else
                 sErrorTitle = "Error in Most Likely duration field";
-            bool bStarred = false;
+            bool bElapsed = false;
             try
             {
                 // The elapsed marker comes from the settings and falls back to " e", whose leading
@@ -31,7 +31,7 @@ namespace RPCommonRibbon_ProjectAddin
                 // Only the task's built-in Duration text is checked, so the custom field is marked
                 // elapsed from that, not from its own value.
                 if (task.GetField(PjField.pjTaskDuration).IndexOf(sElapsed) >= 0)
-                    bStarred = true;
+                    bElapsed = true;
             }
             catch { }
             // {0} is filled with the quoted field name, such as 'duration3'.
@@ -41,7 +41,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 1:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration1), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration1), bElapsed);
                         // A failed write leaves the field as it was, because the new text is only
                         // assigned after the conversion succeeds.
                         task.Duration1 = sDurationNumeric;
@@ -58,7 +58,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 2:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration2), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration2), bElapsed);
                         task.Duration2 = sDurationNumeric;
                     }
                     catch
@@ -70,7 +70,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 3:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration3), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration3), bElapsed);
                         task.Duration3 = sDurationNumeric;
                     }
                     catch
@@ -82,7 +82,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 4:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration4), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration4), bElapsed);
                         task.Duration4 = sDurationNumeric;
                     }
                     catch
@@ -94,7 +94,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 5:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration5), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration5), bElapsed);
                         task.Duration5 = sDurationNumeric;
                     }
                     catch
@@ -106,7 +106,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 6:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration6), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration6), bElapsed);
                         task.Duration6 = sDurationNumeric;
                     }
                     catch
@@ -118,7 +118,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 7:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration7), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration7), bElapsed);
                         task.Duration7 = sDurationNumeric;
                     }
                     catch
@@ -130,7 +130,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 8:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration8), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration8), bElapsed);
                         task.Duration8 = sDurationNumeric;
                     }
                     catch
@@ -142,7 +142,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 9:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration9), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration9), bElapsed);
                         task.Duration9 = sDurationNumeric;
                     }
                     catch
@@ -154,7 +154,7 @@ namespace RPCommonRibbon_ProjectAddin
                 case 10:
                     try
                     {
-                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration10), bStarred);
+                        string sDurationNumeric = ConvertDuration(Convert.ToDouble(task.Duration10), bElapsed);
                         task.Duration10 = sDurationNumeric;
                     }
                     catch

@@ -99,30 +99,30 @@ namespace RPCommonRibbon_ProjectAddin
                     {
                         String exceptionStart = GenerateTimeString((DateTime)item.Start);
                         String exceptionFinish = GenerateTimeString((DateTime)item.Finish);
-                        String str = item.Type.ToString();
-                        String str3 = System.Convert.ToString(item.DaysOfWeek);
-                        String str4 = System.Convert.ToString(item.Occurrences);
-                        String str5 = System.Convert.ToString(item.Period);
-                        String str6 = item.Month.ToString();
-                        String str7 = System.Convert.ToString(item.MonthDay);
-                        String str8 = item.MonthPosition.ToString();
-                        String str9 = item.MonthItem.ToString();
+                        String strType = item.Type.ToString();
+                        String strDaysOfWeek = System.Convert.ToString(item.DaysOfWeek);
+                        String strOccurrences = System.Convert.ToString(item.Occurrences);
+                        String strPeriod = System.Convert.ToString(item.Period);
+                        String strMonth = item.Month.ToString();
+                        String strMonthDay = System.Convert.ToString(item.MonthDay);
+                        String strMonthPosition = item.MonthPosition.ToString();
+                        String strMonthItem = item.MonthItem.ToString();
                         // The field order is type, occurrences, period, month, month day, month
                         // position, days of week, month item, start, finish. DaysOfWeek comes
                         // after MonthPosition, not in the order the values are read. After finish
                         // come the ten shift start and finish times.
-                        string str2 = ("14," + str + "," + str4 + "," + str5 + "," + str6 + "," + str7 + "," + str8 + "," + str3 + "," + str9 + "," + exceptionStart + "," + exceptionFinish + ",");
-                        str2 = (str2 + (item.Shift1.Start.ToString() + ","));
-                        str2 = (str2 + (item.Shift1.Finish.ToString() + ","));
-                        str2 = (str2 + (item.Shift2.Start.ToString() + ","));
-                        str2 = (str2 + (item.Shift2.Finish.ToString() + ","));
-                        str2 = (str2 + (item.Shift3.Start.ToString() + ","));
-                        str2 = (str2 + (item.Shift3.Finish.ToString() + ","));
-                        str2 = (str2 + (item.Shift4.Start.ToString() + ","));
-                        str2 = (str2 + (item.Shift4.Finish.ToString() + ","));
-                        str2 = (str2 + (item.Shift5.Start.ToString() + ","));
-                        str2 = (str2 + (item.Shift5.Finish.ToString()));
-                        sb.AppendLine(str2);
+                        string strEntity = ("14," + strType + "," + strOccurrences + "," + strPeriod + "," + strMonth + "," + strMonthDay + "," + strMonthPosition + "," + strDaysOfWeek + "," + strMonthItem + "," + exceptionStart + "," + exceptionFinish + ",");
+                        strEntity = (strEntity + (item.Shift1.Start.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift1.Finish.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift2.Start.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift2.Finish.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift3.Start.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift3.Finish.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift4.Start.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift4.Finish.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift5.Start.ToString() + ","));
+                        strEntity = (strEntity + (item.Shift5.Finish.ToString()));
+                        sb.AppendLine(strEntity);
                     }
                     catch
                     {

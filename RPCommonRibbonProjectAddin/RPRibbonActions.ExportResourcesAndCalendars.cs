@@ -82,16 +82,16 @@ namespace RPCommonRibbon_ProjectAddin
                 {
                     try
                     {
-                        foreach (CostRateTable CostRateTable in resource.CostRateTables)
+                        foreach (CostRateTable costRateTable in resource.CostRateTables)
 
                         {
-                            if (CostRateTable != null)
+                            if (costRateTable != null)
                             {
                                 // PayRates is a COM collection indexed from 1, so the loop runs
                                 // from 1 to Count inclusive.
-                                for (int payRateIndex = 1; payRateIndex <= CostRateTable.PayRates.Count; payRateIndex++)
+                                for (int payRateIndex = 1; payRateIndex <= costRateTable.PayRates.Count; payRateIndex++)
                                 {
-                                    PayRate payRate = CostRateTable.PayRates[payRateIndex];
+                                    PayRate payRate = costRateTable.PayRates[payRateIndex];
                                     var payRate_EffectiveDate = GenerateTimeString((DateTime)payRate.EffectiveDate);
                                     string payRate_Standard = GenerateNameString(payRate.StandardRate.ToString());
                                     string payRate_Cost = GenerateNameString(payRate.CostPerUse.ToString());

@@ -92,16 +92,14 @@ namespace RPCommonRibbon_ProjectAddin
                     strHoursPerDay = "8";
                 }
 
-                string strHoursPerMonth = "20";
+                string strDaysPerMonth = "20";
                 try
                 {
-                    // Despite the variable name, this holds DaysPerMonth, so it is a day count.
-                    // The fallback of 20 matches that meaning.
-                    strHoursPerMonth = GenerateNameString((prjIn.DaysPerMonth).ToString());
+                    strDaysPerMonth = GenerateNameString((prjIn.DaysPerMonth).ToString());
                 }
                 catch
                 {
-                    strHoursPerMonth = "20";
+                    strDaysPerMonth = "20";
                 }
 
                 string strHoursPerWeek = "40";
@@ -219,7 +217,7 @@ namespace RPCommonRibbon_ProjectAddin
                 // quoting, so any text that could hold a comma must already have gone through
                 // GenerateNameString. The field order is fixed and positional.
                 string strEntity = "3" + "," + strSystemDay + "," + strProjectStart + "," + strSystemHour +  "," +
-                                   strHoursPerDay + "," + strHoursPerMonth + "," + strHoursPerWeek + "," +
+                                   strHoursPerDay + "," + strDaysPerMonth + "," + strHoursPerWeek + "," +
                                    strAuthor + "," + strTitle + "," + strCompany + "," + strCurrencyDigits + "," +
                                    strCurrencySymbol + "," + strCurrencyPosition + "," + strCalendar + "," + strSubProjectCount + ","
                                    + strStatusDate;
@@ -370,15 +368,14 @@ namespace RPCommonRibbon_ProjectAddin
                             string strDuration = GenerateNameString((tskIn.Duration).ToString());
                             string strRemainingDuration = GenerateNameString((tskIn.RemainingDuration).ToString());
 
-                            string strDurationIsEstimated_local = "FALSE";
+                            string strDurationIsElapsed = "FALSE";
                             try
                             {
-                                // A duration counts as estimated here only when the displayed
-                                // duration text contains the elapsed suffix. Any failure leaves it
-                                // FALSE.
+                                // A duration counts as elapsed when the displayed duration text
+                                // contains the elapsed suffix. Any failure leaves it FALSE.
                                 if (tskIn.GetField(PjField.pjTaskDuration).IndexOf(pjElapsed) >= 0)
                                 {
-                                    strDurationIsEstimated_local = "TRUE";
+                                    strDurationIsElapsed = "TRUE";
                                 }
                             }
                             catch
@@ -399,8 +396,8 @@ namespace RPCommonRibbon_ProjectAddin
                             }
 
                             string strSum = "0";
-                            bool isSum_local = tskIn.Summary;
-                            if (isSum_local)
+                            bool isSummary = tskIn.Summary;
+                            if (isSummary)
                             {
                                 strSum = "1";
                             }
@@ -490,7 +487,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 strCalendarGuid = "00000000-0000-0000-0000-000000000000";
                             }
 
-                            string strIgnoreResCal_local = (tskIn.IgnoreResourceCalendar).ToString();
+                            string strIgnoreResCal = (tskIn.IgnoreResourceCalendar).ToString();
 
                             // Tasks without their own calendar use the calendar of their project.
                             if (tskIn.Calendar == "None" && prjParent != null)
@@ -518,17 +515,17 @@ namespace RPCommonRibbon_ProjectAddin
                             string strDeadLine = "NA";
                             if (nMapDeadline == 0)
                             {
-                                string strDeadline_local = "NA";
+                                string strDeadlineOrig = "NA";
                                 try
                                 {
-                                    strDeadline_local = (tskIn.Deadline).ToString();
+                                    strDeadlineOrig = (tskIn.Deadline).ToString();
                                 }
                                 catch
                                 {
-                                    strDeadline_local = "NA";
+                                    strDeadlineOrig = "NA";
                                 }
 
-                                if (strDeadline_local != "NA")
+                                if (strDeadlineOrig != "NA")
                                 {
                                     try
                                     {
@@ -596,8 +593,8 @@ namespace RPCommonRibbon_ProjectAddin
                             // must stay together and in this order.
                             strEntity = "1" + "," + strName + "," + strTaskID + "," + strUniqueID + "," + strDuration + "," + strSum + "," + strOutLvl + "," +
                              strStart + "," + strEnd + "," + strConstraint + "," + strConstraintType + "," + strMilestoneStr + "," + strWBS +
-                             "," + strEffDvrn + "," + strTaskType + "," + strManualSchedStr + "," + strCalendarGuid + "," + strIgnoreResCal_local +
-                             "," + strDeadLine + "," + strTaskUnits + "," + strProject + "," + strDurationIsEstimated_local + "," + strSplitParts +
+                             "," + strEffDvrn + "," + strTaskType + "," + strManualSchedStr + "," + strCalendarGuid + "," + strIgnoreResCal +
+                             "," + strDeadLine + "," + strTaskUnits + "," + strProject + "," + strDurationIsElapsed + "," + strSplitParts +
                              "," + strResLevelDelay + "," + strRemainingDuration;
 
                             sb.AppendLine(strEntity);
@@ -986,14 +983,14 @@ namespace RPCommonRibbon_ProjectAddin
                             }
 
                             // Map the user read-only text fields
-                            string strSetNumbers = "";
+                            string strDistribDur = "";
                             // The two GetTextField results are used for record 8, which is written
                             // even when custom mapping is off.
-                            GetTextField(tskIn, ref strSetNumbers, nMapDistribDur);
+                            GetTextField(tskIn, ref strDistribDur, nMapDistribDur);
 
                             // Map distribution type string.
-                            string strSetDistDur = "";
-                            GetTextField(tskIn, ref strSetDistDur, nMapDistribCost);
+                            string strDistribCost = "";
+                            GetTextField(tskIn, ref strDistribCost, nMapDistribCost);
 
                             // Map the user text fields if selected. 
                             if (nMapCustom == 0)
@@ -1475,10 +1472,10 @@ namespace RPCommonRibbon_ProjectAddin
 
                             // Map number entities if selected. 
                             // Map the distribution entities if selected.
-                            if (strSetNumbers != "" || strSetDistDur != "")
+                            if (strDistribDur != "" || strDistribCost != "")
                             {
-                                string strNumberFields = GenerateNameString(strSetNumbers);
-                                string strTextFields = GenerateNameString(strSetDistDur);
+                                string strNumberFields = GenerateNameString(strDistribDur);
+                                string strTextFields = GenerateNameString(strDistribCost);
                                 strEntity = "8" + "," + strNumberFields + "," + strTextFields;
 
                                 sb.AppendLine(strEntity);
@@ -1515,7 +1512,7 @@ namespace RPCommonRibbon_ProjectAddin
                             {
                                 // Only tasks that are not summaries and have no links are
                                 // reported; a summary task without links is normal.
-                                if (tskIn.TaskDependencies.Count == 0 && isSum_local == false)
+                                if (tskIn.TaskDependencies.Count == 0 && isSummary == false)
                                 {
                                     strListWhere.Add("Task " + nTask.ToString() + " UID " + strUniqueID);
                                     strListError.Add("Task does not have predecessors or successors. Task uncertaitines may not affect the project uncertainties");

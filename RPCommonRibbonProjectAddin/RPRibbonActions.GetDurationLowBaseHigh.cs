@@ -6,14 +6,12 @@ namespace RPCommonRibbon_ProjectAddin
 {
     public partial class RPRibbonActions
     {
-        #region properties and fields mirrorLists populate general buffers statics to query graphing tables and PERT as well
-
         /// <summary>
         /// Fills optimistic (low), most likely (ML), base and pessimistic (high) durations for one
         /// task, from the Duration1-10 fields chosen in Settings. A mapping of 0, or any value
         /// outside 1-10, selects no field.
         /// </summary>
-        public static void GetDurationLowBaseHigh(Microsoft.Office.Interop.MSProject.Task task, ref double durationLow, ref double durationML, ref double durationBase, ref double durationHigh, bool bDignostics)
+        public static void GetDurationLowBaseHigh(Microsoft.Office.Interop.MSProject.Task task, ref double durationLow, ref double durationML, ref double durationBase, ref double durationHigh, bool bDiagnostics)
         {
             durationLow = 0;
             durationHigh = 0;
@@ -22,24 +20,24 @@ namespace RPCommonRibbon_ProjectAddin
             durationML = -1; // no update, maintain OrgDur
             // Convert.ToInt32 throws on a non-numeric setting, so a bad settings value fails the
             // whole call.
-            int iUsedXBeta = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurLow", "1"));
-            int iUsedYBeta = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurHigh", "3"));
-            int iUsedYBetaBase = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurML", "0"));
-            int iUsedXBetaRem = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurRemLow", "0"));
-            int iUsedYBetaRem = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurRemHigh", "0"));
+            int iMapDurLow = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurLow", "1"));
+            int iMapDurHigh = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurHigh", "3"));
+            int iMapDurML = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurML", "0"));
+            int iMapDurRemLow = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurRemLow", "0"));
+            int iMapDurRemHigh = Convert.ToInt32(GetInputStringBoth("Settings", "MapDurRemHigh", "0"));
 
 
             // && binds tighter than ||, so this reads as started AND (the remaining mappings equal
             // the main ones, OR both remaining mappings are set). A started task whose remaining
             // mappings are 0 and differ from the main ones keeps full Duration and the main
             // fields.
-            if ((Convert.ToDouble(task.PercentComplete) > 0) && (iUsedXBeta == iUsedXBetaRem && iUsedYBeta == iUsedYBetaRem) || (Convert.ToDouble(task.PercentComplete) > 0) && (iUsedXBetaRem > 0 && iUsedYBetaRem > 0))
+            if ((Convert.ToDouble(task.PercentComplete) > 0) && (iMapDurLow == iMapDurRemLow && iMapDurHigh == iMapDurRemHigh) || (Convert.ToDouble(task.PercentComplete) > 0) && (iMapDurRemLow > 0 && iMapDurRemHigh > 0))
             {
                 // Once work has started, remaining duration becomes the base, and the
                 // remaining-field mappings replace the low/high mappings for the lookups below.
                 durationBase = Convert.ToDouble(task.RemainingDuration);
-                iUsedXBeta = iUsedXBetaRem;
-                iUsedYBeta = iUsedYBetaRem;
+                iMapDurLow = iMapDurRemLow;
+                iMapDurHigh = iMapDurRemHigh;
             }
             else
             {
@@ -48,10 +46,10 @@ namespace RPCommonRibbon_ProjectAddin
 
             // Low and high are read only as a pair. If either mapping is 0, both stay 0 and ML
             // stays -1.
-            if (iUsedXBeta > 0 && iUsedYBeta > 0)
+            if (iMapDurLow > 0 && iMapDurHigh > 0)
             {
 
-                switch (iUsedXBeta)
+                switch (iMapDurLow)
                 {
                     case 1:
                         durationLow = Convert.ToDouble(task.Duration1);
@@ -86,7 +84,7 @@ namespace RPCommonRibbon_ProjectAddin
                 }
 
 
-                switch (iUsedYBeta)
+                switch (iMapDurHigh)
                 {
                     case 1:
                         durationHigh = Convert.ToDouble(task.Duration1);
@@ -120,9 +118,9 @@ namespace RPCommonRibbon_ProjectAddin
                         break;
                 }
 
-                if (iUsedYBetaBase > 0)
+                if (iMapDurML > 0)
                 {
-                    switch (iUsedYBetaBase)
+                    switch (iMapDurML)
                     {
                         case 1:
                             durationML = Convert.ToDouble(task.Duration1);
@@ -168,7 +166,7 @@ namespace RPCommonRibbon_ProjectAddin
                 }
                 // In diagnostics mode, low and high are returned exactly as read, so values that
                 // contradict the base stay visible.
-                if (!bDignostics)
+                if (!bDiagnostics)
                 {
                     // Widen the range so it always contains the base. For example, low 8, base 10,
                     // high 9 gives low 8, high 10. Only one of low/high needs to be positive, so a
@@ -188,8 +186,6 @@ namespace RPCommonRibbon_ProjectAddin
             }
         }
 
-
-        #endregion
 
     }
 }

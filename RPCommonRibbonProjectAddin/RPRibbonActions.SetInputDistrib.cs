@@ -7,7 +7,7 @@ namespace RPCommonRibbon_ProjectAddin
 {
     public partial class RPRibbonActions
     {
-        public static void SetInputDistrib(Microsoft.Office.Interop.MSProject.Application projApp, string strDistrib1, bool bCost)
+        public static void SetInputDistrib(Microsoft.Office.Interop.MSProject.Application projApp, string strDistrib, bool bCost)
         {
             Cursor.Current = Cursors.WaitCursor; 
 
@@ -15,10 +15,10 @@ namespace RPCommonRibbon_ProjectAddin
             if (projApp.Projects.Count == 0 || projApp.Projects.Count > 0 && projApp.ActiveProject == null)
                 return;
 
-            if (strDistrib1 == "")
+            if (strDistrib == "")
                 return;
             // "NA" clears the stored input and output strings and changes no tasks.
-            if (strDistrib1 == "NA")
+            if (strDistrib == "NA")
             {
                 SetInputStringBoth("OutputDuration", "");
                 SetInputStringBoth("OutputCost", "");
@@ -32,35 +32,35 @@ namespace RPCommonRibbon_ProjectAddin
             // exception stops the writing.
             Microsoft.Office.Interop.MSProject.PjCalculation calcTemp = projApp.Calculation;
             projApp.Calculation = Microsoft.Office.Interop.MSProject.PjCalculation.pjManual;
-            int nCountTotal1 = 0;
+            int nCountTotal = 0;
             try
             {
                 int nCount = projApp.ActiveSelection.Tasks.Count;
-                int nCol1 = 10;
+                int nTextField = 10;
                 if (bCost == true)
-                    nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
+                    nTextField = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
                 else
-                    nCol1 = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribDur", "10"));
+                    nTextField = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribDur", "10"));
                 int nBase = Convert.ToInt32(GetInputStringBoth("Settings", "MapCostBase", "0"));
                 Microsoft.Office.Interop.MSProject.Tasks tasks = projApp.ActiveSelection.Tasks;
                 System.Collections.Hashtable tempMap = new System.Collections.Hashtable();                    
                 // The total is counted up front only to size the progress bar; tempMap is discarded
                 // afterwards.
-                GetTaskCount(tasks, ref nCountTotal1, tempMap);           
-                if (nCountTotal1 > 0)
+                GetTaskCount(tasks, ref nCountTotal, tempMap);           
+                if (nCountTotal > 0)
                 {
-                    m_rpProgress.SetMaximum(nCountTotal1);
+                    m_rpProgress.SetMaximum(nCountTotal);
                     // The progress window is shown only above 500 tasks, owned by the main Project
                     // window; the same test hides it.
-                    if (nCountTotal1 > 500)
+                    if (nCountTotal > 500)
                     {
-                        IntPtr hWnd1 = FindWindow("JWinproj-WhimperMainClass", null);
-                        m_rpProgress.Show(new WindowWrapper(hWnd1));
+                        IntPtr hWnd = FindWindow("JWinproj-WhimperMainClass", null);
+                        m_rpProgress.Show(new WindowWrapper(hWnd));
                         m_rpProgress.Invalidate();
                     }
                 }
                 System.Collections.Hashtable mapTask = new System.Collections.Hashtable();
-                SetInputDistribForTasks(tasks, strDistrib1, bCost, nCol1, false, nCountTotal1, nBase, mapTask);  
+                SetInputDistribForTasks(tasks, strDistrib, bCost, nTextField, false, nCountTotal, nBase, mapTask);  
                 SetInputStringBoth("OutputDuration", "");
                 SetInputStringBoth("OutputCost", "");
                 SetInputStringBoth("InputDuration", "");
@@ -68,7 +68,7 @@ namespace RPCommonRibbon_ProjectAddin
             }
             finally
             {
-                if (nCountTotal1 > 500)
+                if (nCountTotal > 500)
                 {
                     m_rpProgress.Hide();
                 }

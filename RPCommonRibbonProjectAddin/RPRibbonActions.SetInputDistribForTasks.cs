@@ -16,7 +16,7 @@ namespace RPCommonRibbon_ProjectAddin
         /// field 3 throws before any task is touched.
         /// </summary>
         public static void SetInputDistribForTasks
-           (Tasks tasks, string strDistrib1, bool bCost,
+           (Tasks tasks, string strDistrib, bool bCost,
            int nTextField, bool bSubTasks,
            int nCountTotal, int nCostBaseField, Hashtable map)
         {
@@ -25,7 +25,7 @@ namespace RPCommonRibbon_ProjectAddin
             // written as given instead of multiplied by its own base.
             int lCount = tasks.Count;
             int it = 1;
-            string[] distarr = strDistrib1.Split('^');
+            string[] distarr = strDistrib.Split('^');
             int arrLen = distarr.Count();
             // This index moves in step with it and is the one actually used to fetch each task.
             int countDistrib = 1;
@@ -64,7 +64,7 @@ namespace RPCommonRibbon_ProjectAddin
                             // true, so every subtask scales the factors by its own base even when
                             // the level holds only one task. The shared map is passed on so the
                             // whole tree is visited once.
-                            SetInputDistribForTasks(tasks2, strDistrib1,
+                            SetInputDistribForTasks(tasks2, strDistrib,
                                 bCost, nTextField, true, nCountTotal,
                                 nCostBaseField, map);
                         }
@@ -74,10 +74,10 @@ namespace RPCommonRibbon_ProjectAddin
                         // PercentComplete is held here and used only as a started flag: any value
                         // above zero switches the duration mapping to the remaining-duration
                         // fields below.
-                        double dbDuration = Convert.ToDouble(Convert.ToDouble(
+                        double dbPercentComplete = Convert.ToDouble(Convert.ToDouble(
                             tsk.PercentComplete));
 
-                        string str = strDistrib1;
+                        string str = strDistrib;
 
                         // The progress bar is only advanced for large runs; the same threshold has
                         // to match wherever the bar is set up, or it will overrun or stop short.
@@ -372,8 +372,8 @@ namespace RPCommonRibbon_ProjectAddin
                         else if (!bSummary)
                         // for duration mapping code
                         {
-                            // check if we should include 'effort' amounts in mapped values
-                            bool bEffortUsed = false;
+                            // check if the mapped values should be elapsed durations
+                            bool bElapsed = false;
                             // An elapsed-duration marker in the task's duration text makes
                             // ConvertDuration format the mapped values the same way. A failure to
                             // read the field just leaves the flag false.
@@ -386,7 +386,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 if (tsk.GetField(PjField.pjTaskDuration).
                                     IndexOf(strElapsed) >= 0)
                                 {
-                                    bEffortUsed = true;
+                                    bElapsed = true;
                                 }
                             }
                             catch
@@ -407,7 +407,7 @@ namespace RPCommonRibbon_ProjectAddin
                                                       "Settings",
                                                       "MapDurRemLow",
                                                       "0"));
-                            if (nMapDurationRemFieldLT > 0 && dbDuration > 0)
+                            if (nMapDurationRemFieldLT > 0 && dbPercentComplete > 0)
                             {
                                 nMapDurationFieldLT = nMapDurationRemFieldLT;
                             }
@@ -420,7 +420,7 @@ namespace RPCommonRibbon_ProjectAddin
                                     // The equality test tells whether the substitution above took
                                     // place; if the remaining and plain settings are the same
                                     // number, the remaining duration is used for started tasks.
-                                    if (dbDuration > 0 && nMapDurationFieldLT == nMapDurationRemFieldLT)
+                                    if (dbPercentComplete > 0 && nMapDurationFieldLT == nMapDurationRemFieldLT)
                                     {
                                         dbMapDurationValueLT = Convert.ToDouble(tsk.RemainingDuration) * dbDistrib;
                                     }
@@ -440,7 +440,7 @@ namespace RPCommonRibbon_ProjectAddin
                                     // duration value.
                                     dbMapDurationValueLT = (double)dbDistrib;
                                 }
-                                string strDuration = ConvertDuration(dbMapDurationValueLT, bEffortUsed);
+                                string strDuration = ConvertDuration(dbMapDurationValueLT, bElapsed);
                                 try
                                 {
                                     // Values 1 to 10 pick Duration1 to Duration10; others write
@@ -496,7 +496,7 @@ namespace RPCommonRibbon_ProjectAddin
                                                       "Settings",
                                                       "MapDurRemHigh",
                                                       "0"));
-                            if (nMapDurationRemFieldHT > 0 && dbDuration > 0)
+                            if (nMapDurationRemFieldHT > 0 && dbPercentComplete > 0)
                             {
                                 nMapDurationFieldHT = nMapDurationRemFieldHT;
                             }
@@ -506,7 +506,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 dbMapDurationValueHT = 0;
                                 if (lCount > 1 || bSubTasks)
                                 {
-                                    if (dbDuration > 0 && nMapDurationFieldHT == nMapDurationRemFieldHT)
+                                    if (dbPercentComplete > 0 && nMapDurationFieldHT == nMapDurationRemFieldHT)
                                     {
                                         dbMapDurationValueHT = Convert.ToDouble(tsk.RemainingDuration) * dbDistrib2;
                                     }
@@ -521,7 +521,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 {
                                     dbMapDurationValueHT = (double)dbDistrib2;
                                 }
-                                string strDuration = ConvertDuration(dbMapDurationValueHT, bEffortUsed);
+                                string strDuration = ConvertDuration(dbMapDurationValueHT, bElapsed);
                                 try
                                 {
                                     switch (nMapDurationFieldHT)
@@ -597,7 +597,7 @@ namespace RPCommonRibbon_ProjectAddin
                                     // unchanged.
                                     if (Math.Abs(dbCurDuration - valNew) > 0.001)
                                     {
-                                        string strNewDuration = ConvertDuration(valNew, bEffortUsed);
+                                        string strNewDuration = ConvertDuration(valNew, bElapsed);
                                         try
                                         {
                                             switch (nMapDurationFieldML)

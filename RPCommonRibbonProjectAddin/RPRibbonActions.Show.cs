@@ -24,7 +24,7 @@ namespace RPCommonRibbon_ProjectAddin
         /// <summary>
         /// Records whether timer_Tick has been attached to timer1 yet.
         /// </summary>
-        static private bool bTimerElent = false;
+        static private bool bTimerTickAttached = false;
 
         static private RPProgress m_rpProgress = new RPProgress();
 
@@ -105,9 +105,9 @@ namespace RPCommonRibbon_ProjectAddin
             if (strCurSymbol == null)
                 strCurSymbol = "$";
 
-            double d1 = projApp.ActiveProject.HoursPerDay;
-            double d2 = projApp.ActiveProject.HoursPerWeek;
-            double d3 = projApp.ActiveProject.DaysPerMonth;
+            double dHoursPerDay = projApp.ActiveProject.HoursPerDay;
+            double dHoursPerWeek = projApp.ActiveProject.HoursPerWeek;
+            double dDaysPerMonth = projApp.ActiveProject.DaysPerMonth;
 
             Microsoft.Office.Interop.MSProject.Task oTask;
             // The collection is 1-based. Only the first selected task supplies the values and the
@@ -179,11 +179,11 @@ namespace RPCommonRibbon_ProjectAddin
             // because the external program reads them when it launches.
             SetInputStringBoth("TaskName", oTask.Name);
 
-            int nInt = 0;
+            int nUniqueID = 0;
             string strCompleted = "";
             if (nTasks == 1)
             {
-                nInt = oTask.UniqueID;
+                nUniqueID = oTask.UniqueID;
                 strCompleted = string.Format("{0}", oTask.PercentComplete);
             }
 
@@ -204,28 +204,28 @@ namespace RPCommonRibbon_ProjectAddin
             double dMLCostOriginal = -1.0;
             GetCostLowBaseHigh(oTask, ref dOptCost, ref dMLCostOriginal, ref dMLCost, ref dPesCost, false);
 
-            string la = oTask.DurationText; // elapsed duration
+            string strDurationText = oTask.DurationText; // elapsed duration
             // Elapsed durations count calendar time, so the conversion factors become 24 hours per
             // day, 168 per week and 30 days per month. This applies only to a single task.
-            if (la != null && nTasks == 1 && la.Contains(" e"))
+            if (strDurationText != null && nTasks == 1 && strDurationText.Contains(" e"))
             {
                 // This is probably elapsed duration  
                 // Set time units according to elapsed duration
                 // Hours-24-168-30
-                d1 = 24.0; d2 = 168.0; d3 = 30.0;
+                dHoursPerDay = 24.0; dHoursPerWeek = 168.0; dDaysPerMonth = 30.0;
             }
 
             // Duration
-            string strTask = string.Format("{0};{1};{2};{3};{4}", nInt, dML, dMLCost, dOptCoeff, dPesCoeff);
+            string strTask = string.Format("{0};{1};{2};{3};{4}", nUniqueID, dML, dMLCost, dOptCoeff, dPesCoeff);
 
             SetInputStringBoth("Input", strTask);
             strTask = string.Format("{0}", nTimeUnits);
             SetInputStringBoth("Units", strTask);
-            strTask = string.Format("{0}", d1);
+            strTask = string.Format("{0}", dHoursPerDay);
             SetInputStringBoth("HoursPerDay", strTask);
-            strTask = string.Format("{0}", d2);
+            strTask = string.Format("{0}", dHoursPerWeek);
             SetInputStringBoth("HoursPerWeek", strTask);
-            strTask = string.Format("{0}", d3);
+            strTask = string.Format("{0}", dDaysPerMonth);
             SetInputStringBoth("DaysPerMonth", strTask);
 
             SetInputStringBoth("CurSymbol", strCurSymbol);
@@ -238,7 +238,7 @@ namespace RPCommonRibbon_ProjectAddin
             {
                 // Set default distribution
 
-                long lint = (long)rnd.Next(Int32.MaxValue);
+                long lSeed = (long)rnd.Next(Int32.MaxValue);
                 int nDistrib = 2; // Triangle
                 int nTruncated = 0; // not truncated
 
@@ -263,7 +263,7 @@ namespace RPCommonRibbon_ProjectAddin
                     if (dOptCost == dPesCost)
                     {
                         strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}",
-                            oTask.UniqueID, dOptCost, dMLCost, dPesCost, lint, nTruncated, nDistrib, 1);
+                            oTask.UniqueID, dOptCost, dMLCost, dPesCost, lSeed, nTruncated, nDistrib, 1);
                     }
                     else
                     {
@@ -275,7 +275,7 @@ namespace RPCommonRibbon_ProjectAddin
                         // equal low and high take the other branch.
                         double dRelM = (dMLCostOriginal - dOptCost) / dInterval;
                         strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}^{8}",
-                            oTask.UniqueID, dOptCost, dMLCost, dPesCost, lint, nTruncated, nDistrib, 1, dRelM);
+                            oTask.UniqueID, dOptCost, dMLCost, dPesCost, lSeed, nTruncated, nDistrib, 1, dRelM);
                     }
                 }
                 else
@@ -316,7 +316,7 @@ namespace RPCommonRibbon_ProjectAddin
                     if (dOpt == dPes)
                     {
                         strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}^{8}^{9}",
-                            oTask.UniqueID, dOpt, dML, dPes, lint, nTruncated, nDistrib, 1, 0.5, isElapsed);
+                            oTask.UniqueID, dOpt, dML, dPes, lSeed, nTruncated, nDistrib, 1, 0.5, isElapsed);
                     }
                     else
                     {
@@ -327,7 +327,7 @@ namespace RPCommonRibbon_ProjectAddin
                         // 11 give (11 - 8) / 4 = 0.75.
                         double dRelM = (dMLOriginal - dOpt) / dInterval;
                         strDistrib = string.Format("{0}^{1}^{2}^{3}^{4}^{5}^{6}^{7}^{8}^{9}",
-                            oTask.UniqueID, dOpt, dML, dPes, lint, nTruncated, nDistrib, 1, dRelM, isElapsed);
+                            oTask.UniqueID, dOpt, dML, dPes, lSeed, nTruncated, nDistrib, 1, dRelM, isElapsed);
                     }
 
                 }
@@ -493,10 +493,10 @@ namespace RPCommonRibbon_ProjectAddin
             // The Tick handler is attached only once, however many times this runs; a second
             // subscription would make every tick fire the handler twice.
             timer1.Enabled = true;
-            if (bTimerElent == false)
+            if (bTimerTickAttached == false)
             {
                 timer1.Tick += new EventHandler(timer_Tick);
-                bTimerElent = true;
+                bTimerTickAttached = true;
             }
         }
 

@@ -328,13 +328,13 @@ namespace RPCommonRibbon_ProjectAddin
                 if (task == null || map.ContainsKey(task.UniqueID + task.Project))
                     continue;
                 map[task.UniqueID + task.Project] = true;
-                MSProject.Tasks childrens = task.OutlineChildren;
-                if (childrens.Count > 0)
+                MSProject.Tasks children = task.OutlineChildren;
+                if (children.Count > 0)
                 {
                     // Children are cleaned before the parent, depth first, and they share the same
                     // map and found flags. A selection that holds only summary tasks still reports
                     // a reset if any descendant had a distribution.
-                    CleanForTasks(childrens, ref bFoundCost, ref bFoundDuration, nCostLowField, nCostMLField, nCostHighField, nDurLowField,
+                    CleanForTasks(children, ref bFoundCost, ref bFoundDuration, nCostLowField, nCostMLField, nCostHighField, nDurLowField,
                         nDurMLField, nDurHighField, nTextFieldCost, nTextFieldDuration, map);
                 }
                 // The numeric fields are zeroed only when the matching text field was non-empty. A
