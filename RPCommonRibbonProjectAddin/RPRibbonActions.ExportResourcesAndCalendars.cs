@@ -124,7 +124,7 @@ namespace RPCommonRibbon_ProjectAddin
                 }
                 else if (resource.CostRateTables.Count > 1 & bDiagnostics)
                 {
-                    strListWhere.Add("Resource " + resource_Name); ;
+                    strListWhere.Add("Resource " + resource_Name);
                     strListError.Add("This resource has more than one cost rate tables. RiskyProject will use only the default one");
                 }
 
@@ -178,8 +178,7 @@ namespace RPCommonRibbon_ProjectAddin
                 // Resources of inserted projects follow those of the main project.
                 foreach (Subproject subproject in project.Subprojects)
                 {
-                    var lSubp = subproject as Microsoft.Office.Interop.MSProject.Subproject;
-                    Project insertedProject = lSubp.SourceProject;
+                    Project insertedProject = subproject.SourceProject;
 
                     foreach (Resource resource in insertedProject.Resources)
                     {

@@ -341,12 +341,10 @@ namespace RPCommonRibbon_ProjectAddin
                     if (tskIn != null)
                     {
                         nTask++;
-                        double dblRemainder = 0;
-                        dblRemainder = nTask % nTaskDivider;
-                        int IntervalCount = (nTask / nTaskDivider);
+                        int nRemainder = nTask % nTaskDivider;
                         if (nDividerProgress > 500)
                         {
-                            if (dblRemainder == 0)
+                            if (nRemainder == 0)
                             {
                                 // The bar advances by a whole interval at a time. For example,
                                 // with a divider of 16, task 32 adds 16.
@@ -455,15 +453,13 @@ namespace RPCommonRibbon_ProjectAddin
                             }
 
                             string strMilestoneStr = "0";
-                            bool isMilestone_local = tskIn.Milestone;
-                            if (isMilestone_local)
+                            if (tskIn.Milestone)
                             {
                                 strMilestoneStr = "1";
                             }
 
                             string strManualSchedStr = "0";
-                            bool isManual_local = tskIn.Manual;
-                            if (isManual_local)
+                            if (tskIn.Manual)
                             {
                                 strManualSchedStr = "1";
                             }
@@ -995,7 +991,7 @@ namespace RPCommonRibbon_ProjectAddin
                             // Map the user text fields if selected. 
                             if (nMapCustom == 0)
                             {
-                                string strSetText = "", strSetText1 = "", strSetText2 = "", strSetText3 = "", strSetText4 = "";
+                                string strSetText1 = "", strSetText2 = "", strSetText3 = "", strSetText4 = "";
                                 string strSetText5 = "", strSetText6 = "", strSetText7 = "", strSetText8 = "", strSetText9 = "";
                                 string strSetText10 = "", strSetText11 = "", strSetText12 = "", strSetText13 = "", strSetText14 = "";
                                 string strSetText15 = "", strSetText16 = "", strSetText17 = "", strSetText18 = "", strSetText19 = "", strSetText20 = "";
@@ -1272,10 +1268,9 @@ namespace RPCommonRibbon_ProjectAddin
                                     strSetText30 = "";
                                 }
 
-                                // strSetText is never assigned, so only Text1 to Text30 decide
-                                // whether record 7 is written. Record 7 holds the 30 text fields
-                                // in order.
-                                if (strSetText != "" || strSetText1 != "" || strSetText2 != "" || strSetText3 != "" || strSetText4 != "" ||
+                                // Record 7 is written when any of Text1 to Text30 is set, and
+                                // holds the 30 text fields in order.
+                                if (strSetText1 != "" || strSetText2 != "" || strSetText3 != "" || strSetText4 != "" ||
                                     strSetText5 != "" || strSetText6 != "" || strSetText7 != "" || strSetText8 != "" || strSetText9 != "" ||
                                     strSetText10 != "" || strSetText11 != "" || strSetText12 != "" || strSetText13 != "" || strSetText14 != "" ||
                                     strSetText15 != "" || strSetText16 != "" || strSetText17 != "" || strSetText18 != "" || strSetText19 != "" ||

@@ -35,7 +35,6 @@ namespace RPCommonRibbon_ProjectAddin
             int nCountTotal = 0;
             try
             {
-                int nCount = projApp.ActiveSelection.Tasks.Count;
                 int nTextField = 10;
                 if (bCost == true)
                     nTextField = Convert.ToInt32(GetInputStringBoth("Settings", "MapDistribCost", "11"));
@@ -75,19 +74,16 @@ namespace RPCommonRibbon_ProjectAddin
                 Cursor.Current = Cursors.Default;
                 projApp.Calculation = calcTemp;
             }
-            return;
         }
 
         public static void GetTaskCount(Microsoft.Office.Interop.MSProject.Tasks tasks, ref int nCountTotal, System.Collections.Hashtable map)
         {     
             int nCount = tasks.Count;
             Microsoft.Office.Interop.MSProject.Task tempTask;
-            int nID = 1;
             // Tasks collections are 1-based; a null entry is skipped but still uses up an index.
-            for (int i2 = 1; i2 <= nCount; i2++)
+            for (int nID = 1; nID <= nCount; nID++)
             {
                 tempTask = tasks[nID];
-                nID++;
                 if (tempTask != null)
                 {
                     // The key joins UniqueID with the project, because UniqueID alone can repeat
@@ -113,11 +109,9 @@ namespace RPCommonRibbon_ProjectAddin
         {
             int nCount = tasks.Count;          
             Microsoft.Office.Interop.MSProject.Task tempTask;
-            int nID = 1;
-            for (int i2 = 1; i2 <= nCount; i2++)
+            for (int nID = 1; nID <= nCount; nID++)
             {
                 tempTask = tasks[nID];
-                nID++;
                 if (tempTask != null)
                 {
                     // As in GetTaskCount, the key joins UniqueID with the project, so tasks from

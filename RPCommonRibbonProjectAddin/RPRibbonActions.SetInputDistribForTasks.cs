@@ -24,21 +24,17 @@ namespace RPCommonRibbon_ProjectAddin
             // also decides scaling: a lone top-level task with bSubTasks false gets the factors
             // written as given instead of multiplied by its own base.
             int lCount = tasks.Count;
-            int it = 1;
             string[] distarr = strDistrib.Split('^');
             int arrLen = distarr.Count();
-            // This index moves in step with it and is the one actually used to fetch each task.
-            int countDistrib = 1;
             double dbDistrib = Convert.ToDouble(distarr[1]);
             double dbDistrib2 = Convert.ToDouble(distarr[3]);
             Task tsk;
 
-            for (it = 1; it <= lCount; it++)
+            for (int it = 1; it <= lCount; it++)
             {
                 // Blank rows in a plan come back as null entries, which is why the result is
                 // checked before use.
-                tsk = tasks[countDistrib];
-                countDistrib++;
+                tsk = tasks[it];
 
                 if (tsk != null)
                 {
@@ -49,10 +45,7 @@ namespace RPCommonRibbon_ProjectAddin
                     string uid =
                             tsk.UniqueID + tsk.Project;
                     // A task already in the map is skipped entirely, including its children.
-                    if (map.ContainsKey(uid))
-                    {
-                    }
-                    else
+                    if (!map.ContainsKey(uid))
                     {
                         map[uid] = true;
 
@@ -74,8 +67,7 @@ namespace RPCommonRibbon_ProjectAddin
                         // PercentComplete is held here and used only as a started flag: any value
                         // above zero switches the duration mapping to the remaining-duration
                         // fields below.
-                        double dbPercentComplete = Convert.ToDouble(Convert.ToDouble(
-                            tsk.PercentComplete));
+                        double dbPercentComplete = Convert.ToDouble(tsk.PercentComplete);
 
                         string str = strDistrib;
 
@@ -152,8 +144,7 @@ namespace RPCommonRibbon_ProjectAddin
                             // written.
                             if (lCount > 1 || bSubTasks)
                             {
-                                double dbOrigDuration = Convert.ToDouble(Convert.ToDouble(
-                                    tsk.Duration));
+                                double dbOrigDuration = Convert.ToDouble(tsk.Duration);
 
                                 // Zero-duration tasks such as milestones are skipped, leaving
                                 // their text field as it was.
@@ -226,7 +217,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 {
                                     // Without scaling, the factor itself is written as the cost,
                                     // as in the single-task text field case.
-                                    dbMapCostValueLT = (double)dbDistrib;
+                                    dbMapCostValueLT = dbDistrib;
                                 }
                                 // A rejected write, for example a read-only field, is swallowed so
                                 // the remaining tasks still get processed.
@@ -275,7 +266,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 }
                                 else
                                 {
-                                    dbMapCostValueHT = (double)dbDistrib2;
+                                    dbMapCostValueHT = dbDistrib2;
                                 }
                                 try
                                 {
@@ -315,7 +306,7 @@ namespace RPCommonRibbon_ProjectAddin
                             // bounds are 0, so it is skipped.
                             if (nMapCostFieldML > 0 &&
                                 dbMapCostValueHT >= 0 && dbMapCostValueLT >= 0 &&
-                                distarr.Count() > 8 && dbMapCostValueLT < dbMapCostValueHT)
+                                arrLen > 8 && dbMapCostValueLT < dbMapCostValueHT)
                             {
                                 // Field 6 must be an integer and field 8 a number, or the parse
                                 // throws out of the whole run, since neither parse is inside a
@@ -429,16 +420,14 @@ namespace RPCommonRibbon_ProjectAddin
                                         // Task durations come back from the application as numbers
                                         // in its internal units, and ConvertDuration turns the
                                         // scaled number into text the field accepts.
-                                        dbMapDurationValueLT = Convert.ToDouble((Convert.ToDouble(
-                                            tsk.Duration))
-                                                               * dbDistrib); ;
+                                        dbMapDurationValueLT = Convert.ToDouble(tsk.Duration) * dbDistrib;
                                     }
                                 }
                                 else
                                 {
                                     // For a single unscaled task the factor itself is taken as the
                                     // duration value.
-                                    dbMapDurationValueLT = (double)dbDistrib;
+                                    dbMapDurationValueLT = dbDistrib;
                                 }
                                 string strDuration = ConvertDuration(dbMapDurationValueLT, bElapsed);
                                 try
@@ -512,14 +501,12 @@ namespace RPCommonRibbon_ProjectAddin
                                     }
                                     else
                                     {
-                                        dbMapDurationValueHT = Convert.ToDouble((Convert.ToDouble(
-                                            tsk.Duration))
-                                                               * dbDistrib2);
+                                        dbMapDurationValueHT = Convert.ToDouble(tsk.Duration) * dbDistrib2;
                                     }
                                 }
                                 else
                                 {
-                                    dbMapDurationValueHT = (double)dbDistrib2;
+                                    dbMapDurationValueHT = dbDistrib2;
                                 }
                                 string strDuration = ConvertDuration(dbMapDurationValueHT, bElapsed);
                                 try
@@ -575,7 +562,7 @@ namespace RPCommonRibbon_ProjectAddin
                             // while the snap check below compares against the full duration.
                             if (nMapDurationFieldML > 0 &&
                                 dbMapDurationValueHT >= 0 && dbMapDurationValueLT >= 0 &&
-                                distarr.Count() > 8 && dbMapDurationValueLT < dbMapDurationValueHT)
+                                arrLen > 8 && dbMapDurationValueLT < dbMapDurationValueHT)
                             {
                                 int nScaleFormat = int.Parse(distarr[6]);
                                 if (nScaleFormat == (int)STDistribFlag.stscale_custom ||

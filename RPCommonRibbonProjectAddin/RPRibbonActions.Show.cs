@@ -238,7 +238,7 @@ namespace RPCommonRibbon_ProjectAddin
             {
                 // Set default distribution
 
-                long lSeed = (long)rnd.Next(Int32.MaxValue);
+                long lSeed = rnd.Next(Int32.MaxValue);
                 int nDistrib = 2; // Triangle
                 int nTruncated = 0; // not truncated
 
@@ -297,13 +297,12 @@ namespace RPCommonRibbon_ProjectAddin
                     int isElapsed = 0;
                     try
                     {
-                        object obj = oTask.GetField(PjField.pjTaskDuration);
                         // Set time units according to elapsed duration
                         string strUnits = GetInputStringBoth("Settings", "MapMSProjectElapsed", " e");
 
                         // The duration text is searched for the configured elapsed marker. Any
-                        // failure, such as a non-string field, leaves isElapsed at 0.
-                        int nIndex = ((string)obj).IndexOf(strUnits);
+                        // failure leaves isElapsed at 0.
+                        int nIndex = oTask.GetField(PjField.pjTaskDuration).IndexOf(strUnits);
                         if (nIndex >= 0)
                             isElapsed = 1; // elapsed duration
                     }
@@ -609,12 +608,12 @@ namespace RPCommonRibbon_ProjectAddin
 
         public static void ShowHelp()
         {
-            Process proc = Process.Start("http://www.vendor.example/Help4/RP_Help.php?file=RP72_Help_Content.html");
+            Process.Start("http://www.vendor.example/Help4/RP_Help.php?file=RP72_Help_Content.html");
         }
 
         public static void ShowTutorial()
         {
-            Process proc = Process.Start("https://vendor.example/products/riskyproject-tutorial/");
+            Process.Start("https://vendor.example/products/riskyproject-tutorial/");
         }
 
         public static void ShowAbout()

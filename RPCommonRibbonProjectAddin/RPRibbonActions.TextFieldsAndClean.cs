@@ -257,9 +257,6 @@ namespace RPCommonRibbon_ProjectAddin
                 return;
             }
 
-            // selTask is read here but not used afterwards; the whole selection is passed to
-            // CleanForTasks.
-            var selTask = projApp.ActiveSelection.Tasks[1];
             // The field mappings are read on every call. Cost and duration fields are 1-based, so
             // 0 means not mapped, while text fields are 0-based, so 11 means Text12 and 10 means
             // Text11. Convert.ToInt32 throws if a stored setting is not numeric.
@@ -300,7 +297,6 @@ namespace RPCommonRibbon_ProjectAddin
             {
                 MessageBox.Show("Statistical distribution for the selected task is reset", strTitle);
             }
-            return;
         }
 
         /// <summary>
@@ -313,13 +309,11 @@ namespace RPCommonRibbon_ProjectAddin
             int nTextFieldCost, int nTextFieldDuration, Hashtable map)
         {
             int nTasks = tasks.Count;
-            int nTsk = 1;
-            // The index i only counts iterations. Items are taken through the 1-based nTsk,
-            // because Project collections start at 1, and a null entry such as a blank row is
-            // skipped.
-            for (int i = 0; i < nTasks; i++)
+            // Items are taken through the 1-based nTsk, because Project collections start at 1,
+            // and a null entry such as a blank row is skipped.
+            for (int nTsk = 1; nTsk <= nTasks; nTsk++)
             {
-                MSProject.Task task = tasks[nTsk++];
+                MSProject.Task task = tasks[nTsk];
                 // UniqueID joined with the project is used as the visited key because the same
                 // task can be reached twice: once from the selection and again as an outline child
                 // of a selected summary task. Without this check its fields would be cleared twice
