@@ -239,7 +239,7 @@ namespace RPCommonRibbon_ProjectAddin
                 // Set default distribution
 
                 long lSeed = rnd.Next(Int32.MaxValue);
-                int nDistrib = 2; // Triangle
+                int nDistrib = (int)STDistribFlag.stscale_linear; // Triangle
                 int nTruncated = 0; // not truncated
 
                 if (bCost)
@@ -355,7 +355,7 @@ namespace RPCommonRibbon_ProjectAddin
                                 // field 8 the relative mode. Only types 6 and 2 get a recalculated
                                 // mode; other types keep their stored field 8.
                                 int nTriangle = int.Parse(strFields[6]);
-                                if (nTriangle == 6 || nTriangle == 2)
+                                if (nTriangle == (int)STDistribFlag.stscale_custom || nTriangle == (int)STDistribFlag.stscale_linear)
                                 {
                                     // A missing original (still the -1 sentinel) or one within
                                     // 0.001 of the current most likely value is treated as equal
@@ -412,7 +412,7 @@ namespace RPCommonRibbon_ProjectAddin
                             if (nFields > 8)
                             {
                                 int nTriangle = int.Parse(strFields[6]);
-                                if (nTriangle == 6 || nTriangle == 2)
+                                if (nTriangle == (int)STDistribFlag.stscale_custom || nTriangle == (int)STDistribFlag.stscale_linear)
                                 {
                                     // Same rule as for cost: a missing original (-1) or one within
                                     // 0.001 of the current value counts as equal.
