@@ -1,6 +1,5 @@
 using System;
 using Project = Microsoft.Office.Interop.MSProject;
-using System.Windows.Forms;
 using System.Linq;
 using System.Collections.Specialized;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using Microsoft.Office.Interop.MSProject;
-using System.Runtime.InteropServices;
 using System.Text;
-using System.Windows.Forms;
 using Task = Microsoft.Office.Interop.MSProject.Task;
 
 namespace RPCommonRibbon_ProjectAddin

@@ -1,10 +1,7 @@
 using System;
 using System.Text; // For StringBuilder
-using System.Runtime.InteropServices; // For P/Invoke
 using System.IO; // For file reading/writing
-using System.Diagnostics; // For process handling
 using System.Collections.Specialized;
-using System.Windows.Forms;
 using System.Globalization;
 using System.Linq;
 using MSProject = Microsoft.Office.Interop.MSProject;

@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using Microsoft.Office.Interop.MSProject;
 using System.Windows.Forms;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using Microsoft.Office.Interop.MSProject;
 
 namespace RPCommonRibbon_ProjectAddin

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using MSP = Microsoft.Office.Interop.MSProject;
 using System.Windows.Forms;
 

@@ -2,7 +2,6 @@ using Microsoft.Office.Interop.MSProject;
 using System;
 using System.Collections;
 using System.Linq;
-using System.Windows.Forms;
 
 namespace RPCommonRibbon_ProjectAddin
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.MSProject;
 using System.Diagnostics;
-
-using System.Resources;
 
 namespace RPCommonRibbon_ProjectAddin
 {

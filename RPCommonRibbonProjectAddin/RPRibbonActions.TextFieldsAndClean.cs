@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 using MSProject = Microsoft.Office.Interop.MSProject;
-using Microsoft.Office.Interop.MSProject;
 using Microsoft.Win32;
 
 namespace RPCommonRibbon_ProjectAddin
