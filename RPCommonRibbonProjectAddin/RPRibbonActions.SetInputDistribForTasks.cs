@@ -25,8 +25,8 @@ namespace RPCommonRibbon_ProjectAddin
             int lCount = tasks.Count;
             string[] distarr = strDistrib.Split('^');
             int arrLen = distarr.Count();
-            double dbDistrib = Convert.ToDouble(distarr[1]);
-            double dbDistrib2 = Convert.ToDouble(distarr[3]);
+            double dbDistribLow = Convert.ToDouble(distarr[1]);
+            double dbDistribHigh = Convert.ToDouble(distarr[3]);
             Task tsk;
 
             for (int it = 1; it <= lCount; it++)
@@ -92,8 +92,8 @@ namespace RPCommonRibbon_ProjectAddin
                                 // rather than given a zero-width distribution.
                                 if (dbOrigCost != 0)
                                 {
-                                    string strDistribOne = Convert.ToString((dbOrigCost * dbDistrib));
-                                    string strDistribTwo = Convert.ToString((dbOrigCost * dbDistrib2));
+                                    string strDistribLow = Convert.ToString((dbOrigCost * dbDistribLow));
+                                    string strDistribHigh = Convert.ToString((dbOrigCost * dbDistribHigh));
 
                                     str = "";
                                     // The string is rebuilt field by field so that fields past 4
@@ -104,7 +104,7 @@ namespace RPCommonRibbon_ProjectAddin
                                         string item = distarr[i];
                                         if (i == 1)
                                         {
-                                            item = strDistribOne;
+                                            item = strDistribLow;
                                         }
                                         else if (i == 2)
                                         {
@@ -112,7 +112,7 @@ namespace RPCommonRibbon_ProjectAddin
                                         }
                                         else if (i == 3)
                                         {
-                                            item = strDistribTwo;
+                                            item = strDistribHigh;
                                         }
                                         else if (i == 4 && item == "-1")
                                         { // random number as extrafield for strict ordering in reports
@@ -149,8 +149,8 @@ namespace RPCommonRibbon_ProjectAddin
                                 // their text field as it was.
                                 if (dbOrigDuration > 0)
                                 {
-                                    string strDistribOne = Convert.ToString((dbOrigDuration * dbDistrib));
-                                    string strDistribTwo = Convert.ToString((dbOrigDuration * dbDistrib2));
+                                    string strDistribLow = Convert.ToString((dbOrigDuration * dbDistribLow));
+                                    string strDistribHigh = Convert.ToString((dbOrigDuration * dbDistribHigh));
 
                                     str = "";
                                     for (int i = 0; i < arrLen; i++)
@@ -158,7 +158,7 @@ namespace RPCommonRibbon_ProjectAddin
                                         string item = distarr[i];
                                         if (i == 1)
                                         {
-                                            item = strDistribOne;
+                                            item = strDistribLow;
                                         }
                                         else if (i == 2)
                                         {
@@ -166,7 +166,7 @@ namespace RPCommonRibbon_ProjectAddin
                                         }
                                         else if (i == 3)
                                         {
-                                            item = strDistribTwo;
+                                            item = strDistribHigh;
                                         }
                                         else if (i == 4 && item == "-1")
                                         { // random number as extrafield for strict ordering in reports
@@ -210,13 +210,13 @@ namespace RPCommonRibbon_ProjectAddin
                                 dbMapCostValueLT = 0;
                                 if (lCount > 1 || bSubTasks)
                                 {
-                                    dbMapCostValueLT = dbOrigCost * dbDistrib;
+                                    dbMapCostValueLT = dbOrigCost * dbDistribLow;
                                 }
                                 else
                                 {
                                     // Without scaling, the factor itself is written as the cost,
                                     // as in the single-task text field case.
-                                    dbMapCostValueLT = dbDistrib;
+                                    dbMapCostValueLT = dbDistribLow;
                                 }
                                 // A rejected write, for example a read-only field, is swallowed so
                                 // the remaining tasks still get processed.
@@ -261,11 +261,11 @@ namespace RPCommonRibbon_ProjectAddin
                                 dbMapCostValueHT = 0;
                                 if (lCount > 1 || bSubTasks)
                                 {
-                                    dbMapCostValueHT = dbOrigCost * dbDistrib2;
+                                    dbMapCostValueHT = dbOrigCost * dbDistribHigh;
                                 }
                                 else
                                 {
-                                    dbMapCostValueHT = dbDistrib2;
+                                    dbMapCostValueHT = dbDistribHigh;
                                 }
                                 try
                                 {
@@ -412,21 +412,21 @@ namespace RPCommonRibbon_ProjectAddin
                                     // number, the remaining duration is used for started tasks.
                                     if (dbPercentComplete > 0 && nMapDurationFieldLT == nMapDurationRemFieldLT)
                                     {
-                                        dbMapDurationValueLT = Convert.ToDouble(tsk.RemainingDuration) * dbDistrib;
+                                        dbMapDurationValueLT = Convert.ToDouble(tsk.RemainingDuration) * dbDistribLow;
                                     }
                                     else
                                     {
                                         // Task durations come back from the application as numbers
                                         // in its internal units, and ConvertDuration turns the
                                         // scaled number into text the field accepts.
-                                        dbMapDurationValueLT = Convert.ToDouble(tsk.Duration) * dbDistrib;
+                                        dbMapDurationValueLT = Convert.ToDouble(tsk.Duration) * dbDistribLow;
                                     }
                                 }
                                 else
                                 {
                                     // For a single unscaled task the factor itself is taken as the
                                     // duration value.
-                                    dbMapDurationValueLT = dbDistrib;
+                                    dbMapDurationValueLT = dbDistribLow;
                                 }
                                 string strDuration = ConvertDuration(dbMapDurationValueLT, bElapsed);
                                 try
@@ -496,16 +496,16 @@ namespace RPCommonRibbon_ProjectAddin
                                 {
                                     if (dbPercentComplete > 0 && nMapDurationFieldHT == nMapDurationRemFieldHT)
                                     {
-                                        dbMapDurationValueHT = Convert.ToDouble(tsk.RemainingDuration) * dbDistrib2;
+                                        dbMapDurationValueHT = Convert.ToDouble(tsk.RemainingDuration) * dbDistribHigh;
                                     }
                                     else
                                     {
-                                        dbMapDurationValueHT = Convert.ToDouble(tsk.Duration) * dbDistrib2;
+                                        dbMapDurationValueHT = Convert.ToDouble(tsk.Duration) * dbDistribHigh;
                                     }
                                 }
                                 else
                                 {
-                                    dbMapDurationValueHT = dbDistrib2;
+                                    dbMapDurationValueHT = dbDistribHigh;
                                 }
                                 string strDuration = ConvertDuration(dbMapDurationValueHT, bElapsed);
                                 try
